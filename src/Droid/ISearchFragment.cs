@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace Music.Droid
+{
+    public interface ISearchFragment
+    {
+        Query Query { get; }
+
+        Task Reload(Query query);
+    }
+}

@@ -1,0 +1,12 @@
+namespace Music.Droid
+{
+    using Android.Support.V7.Widget;
+
+    public abstract class SongListFragmentBase<T> : ItemListFragmentBase<T> 
+    {
+        /// <summary>
+        /// All song lists share one adapter type.
+        /// </summary>
+        protected override RecyclerView.Adapter GetAdapter(RecyclerView recyclerView) => new SongItemViewAdapter<T>(this, recyclerView);
+    }
+}

@@ -1,0 +1,29 @@
+using Android.App;
+using Android.OS;
+using Android.Support.V7.App;
+using Plugin.CurrentActivity;
+using Plugin.MediaManager;
+
+namespace Music.Droid
+{
+    /// <summary>
+    /// NoHistory keeps the splash off the back stack, so Back from MainActivity never returns here.
+    /// </summary>
+    [Activity(Theme = "@style/Theme.Music.Splash", MainLauncher = true, NoHistory = true)]
+    public class SplashActivity : AppCompatActivity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            // Runs in OnCreate, so reporting starts before OnResume opens MainActivity.
+            AppCenterManager.Start();
+        }
+        protected override void OnResume()
+        {
+            base.OnResume();
+
+            StartActivity(typeof(MainActivity));
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using Plugin.MediaManager.Abstractions;
+
+namespace Music
+{
+    /// <summary>
+    /// Queue-saving view of now-playing songs: the same actions as the now-playing pane, minus
+    /// adding to the queue and removing from it.
+    /// </summary>
+    public class SaveQueue_SongItemAction : NowPlayingPane_SongItemAction
+    {
+        public override bool GetItemActionVisible(IMediaFile item, int actionType)
+        {
+            SongItemActionType actionType2 = (SongItemActionType)actionType;
+            // AddToQueue and Remove stay hidden here whatever the base class says.
+            if (actionType2 == SongItemActionType.AddToQueue || actionType2 == SongItemActionType.Remove)
+                return false;
+
+            return base.GetItemActionVisible(item, actionType);
+        }
+
+        public override bool GetItemsActionVisible(ICollection<IMediaFile> items, int actionType)
+        {
+            SongItemActionType actionType2 = (SongItemActionType)actionType;
+            // The selection case follows the same rule as the single-item case.
+            if (actionType2 == SongItemActionType.AddToQueue || actionType2 == SongItemActionType.Remove)
+                return false;
+
+            return base.GetItemsActionVisible(items, actionType);
+        }
+    }
+}
