@@ -6,15 +6,6 @@ using System.Xml.Serialization;
 
 namespace Music
 {
-	public enum PlaylistType
-	{
-		Auto,
-		Artist,
-		Album,
-		Custom,
-		Cloud
-	}
-
 	public class CollectionData
 	{
 		public static readonly StorageInstance<CollectionData> Store = new StorageInstance<CollectionData>(OnLoaded, null);

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 
 namespace Music
 {
-    public interface IOrderingAware<T>
-    {
-        long OrderingKey { get; set; }
-    }
-
     public sealed class DiscoveredSongItem : SongItem, IEquatable<DiscoveredSongItem>, IComparable<DiscoveredSongItem>, IOrderingAware<DiscoveredSongItem>
     {
         public long OrderingKey { get; set; }
