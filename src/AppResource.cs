@@ -238,6 +238,15 @@ public static class AppResource
     }
 
     /// <summary>
+    /// Menu resources that the item actions inflate as context menus.
+    /// </summary>
+    public static class MenuResourceIds
+    {
+        public static int song_item_actions => _Microsoft.Android.Resource.Designer.ResourceConstant.Menu.song_item_actions;
+        public static int chart_song_item_actions => _Microsoft.Android.Resource.Designer.ResourceConstant.Menu.chart_song_item_actions;
+    }
+
+    /// <summary>
     /// Returns a fixed drawable resource id. It has to be kept in step with the generated resource
     /// constants whenever the resources are rebuilt.
     /// </summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using Music.Droid;
+using Music.D;
 
 namespace Music
 {

@@ -420,14 +420,14 @@ public partial class ChartData
 		if (operation.Result?.Count > 0)
 		{
 			// ToDictionary throws if two cached podcasts share an id.
-			var oldPodcastItems = cachedChartItem.Podcasts.ToDictionary(k => k.Data.id);
+			var oldPodcastItems = cachedChartItem.Podcasts.ToDictionary(k => k.Data.id.attributes.id);
 			cachedChartItem.Podcasts.Clear();
 
 			foreach (var p in operation.Result)
 			{
 				// Existing podcast objects are kept and only their Data is replaced, so references
 				// held elsewhere stay valid.
-				if (oldPodcastItems.TryGetValue(p.Data.id, out ItunesPodcastChartPodcastItem oldItem))
+				if (oldPodcastItems.TryGetValue(p.Data.id.attributes.id, out ItunesPodcastChartPodcastItem oldItem))
 				{
 					oldItem.Data = p.Data;
 				}

@@ -14,7 +14,7 @@ public sealed class CollectionAutoCompleteProvider : AutoCompleteProvider<Discov
     /// </summary>
     protected override async Task<OperationResult<ICollection<DiscoveredSongItem>>> GetSuggestions(string requestedQuery)
     {
-        ICollection<DiscoveredSongItem> result = await CollectionSongSearchHelper.Search(requestedQuery, showHiddenSongs: true);
+        ICollection<DiscoveredSongItem> result = await CollectionSongSearchHelper.Search(requestedQuery, excludeOnlineIfNoConnectivity: false);
         return new OperationResult<ICollection<DiscoveredSongItem>>(ResultCode.Success, result);
     }
 }

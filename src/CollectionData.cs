@@ -159,7 +159,7 @@ namespace Music
 			{
 				// Songs whose write permission is refused are skipped and stay in the collection;
 				// every later step works only on songsDeleted.
-				if (deleteIfStorageProvider != DeleteIfStorageProviderOption.No && await StorageProvider.RequestWritePermissionIfDeviceStorageProvider(song, requestFromUser: deleteIfStorageProvider == DeleteIfStorageProviderOption.FromUser) == false)
+				if (deleteIfStorageProvider != DeleteIfStorageProviderOption.DoNotDelete && await StorageProvider.RequestWritePermissionIfDeviceStorageProvider(song, fromUser: deleteIfStorageProvider == DeleteIfStorageProviderOption.FromUser) == false)
 					continue;
 
 				if (RemoveSong(data, song, updateViews: !batchViewUpdate))
@@ -183,10 +183,10 @@ namespace Music
 						UnsyncedSong_Changed_NotSave(song, false);
 				}
 
-				await DownloadManager.Instance.DeleteIfDownloaded_Notify(songsDeleted.Select(k => k.UniqueId), stopSong: false);
+				await DownloadManager.Instance.DeleteIfDownloaded_Notify(songsDeleted.Select(k => k.UniqueId));
 
-				if (deleteIfStorageProvider != DeleteIfStorageProviderOption.No)
-					await StorageProvider.DeleteIfStorageProvider(songsDeleted, requestFromUser: deleteIfStorageProvider == DeleteIfStorageProviderOption.FromUser);
+				if (deleteIfStorageProvider != DeleteIfStorageProviderOption.DoNotDelete)
+					await StorageProvider.DeleteIfStorageProvider(songsDeleted, fromUser: deleteIfStorageProvider == DeleteIfStorageProviderOption.FromUser);
 
 				SongsAddedOrDeleted?.Invoke(this, songsDeleted);
 

@@ -8,7 +8,7 @@ public static class CollectionSongSearchHelper
     /// </summary>
     public static Task<ICollection<DiscoveredSongItem>> Search(string requestedQuery, bool excludeOnlineIfNoConnectivity)
     {
-        return Task.Run(async () =>
+        return Task.Run<ICollection<DiscoveredSongItem>>(async () =>
         {
             try
             {
@@ -29,7 +29,7 @@ public static class CollectionSongSearchHelper
 
                 // Connectivity is checked only when offline filtering is asked for. When it is,
                 // online-only songs are dropped while offline.
-                var isOffline = excludeOnlineIfNoConnectivity ? await ConnectivityHelper.Instance.GetConnectivityState() == ConnectivityState.Offline : (bool?)null;
+                var isOffline = excludeOnlineIfNoConnectivity ? await ConnectivityHelper.Instance.GetConnectivityState(false) == ConnectivityState.Offline : (bool?)null;
                 foreach (var song in GetSongsToSearch(await CollectionData.GetSongs()))
                 {
                     if (!excludeOnlineIfNoConnectivity || isOffline != true || song.IsAvailableOffline)

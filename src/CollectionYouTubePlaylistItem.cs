@@ -420,7 +420,7 @@ namespace Music
                 // Populating songs always counts as a modification even if the song list is
                 // unchanged.
                 isModified = true;
-                var createdBy = YouTubePlaylistData.Store.Instance.AllMyYouTubePlaylistIds.Contains(FeedUrl) ? SongCreatedBy.MyCreation : SongCreatedBy.InternetDiscover;
+                var createdBy = YouTubePlaylistData.Store.Instance.AllMyYouTubePlaylistIds.Contains(FeedUrl) ? SongCreatedBy.MyYouTubePlaylist : SongCreatedBy.YouTubePlaylist;
                 // Songs are reversed before insertion so the ordered add yields the intended
                 // order; freezeCache batches the insert.
                 SongsView.AddRangeInOrder(

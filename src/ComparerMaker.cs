@@ -93,6 +93,8 @@ namespace Music
         Rename,
         Refresh,
         Share,
+        Cast,
+        AddPodcastEpisodes,
     }
 
     public enum PlaylistType

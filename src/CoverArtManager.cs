@@ -26,7 +26,7 @@ namespace Music
 
         public static void LogEvent(string source)
         {
-            Logger.LogEventNoMessage(nameof(CoverArtManager), ("Source", source));
+            Logger.LogEvent_Silence(nameof(CoverArtManager), ("Source", source));
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace Music
                 DeleteTheNoLongerThere(storageProviderSongUniqueIds, new OrdinalIgnoreCaseStringSet(discoveredSongItems.Select(k => k.UniqueId)));
 
             if (hasPopulated || hasDeleted)
-                await CollectionData.Save();
+                await CollectionData.Save(true, false);
         }
 
         protected abstract Task<ICollection<SongItem>> QueryDeviceSongs();

@@ -142,7 +142,7 @@ namespace Music
                     resultCode = ResultCode.Success;
                     user = jsonObject;
 
-                    Logger.ShowDebugToast("Google account: " + user.id, showTime: false);
+                    Logger.ShowDebugToast("Google account: " + user.id, useSnackbar: false);
                 }
             }
 

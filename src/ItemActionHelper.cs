@@ -1,8 +1,6 @@
 using Android.App;
-using Com.Google.Android.Exoplayer2;
 using Music.D;
 using Plugin.MediaManager.Abstractions;
-using Sentry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -216,7 +214,7 @@ namespace Music
 
         public static void RemoveFromPlaylist_Save(this PlaylistItem/*!*/ playlistItem, PlaylistSongItem[]/*!*/ songsToRemove, bool deleteFromCollection)
         {
-            CollectionData.Store.Instance.RemoveFromPlaylist_Save(playlistItem, songsToRemove, registerLastEdit: true, deleteFromCollectionIfOrphaned: deleteFromCollection);
+            CollectionData.Store.Instance.RemoveFromPlaylist_Save(playlistItem, songsToRemove, createUndo: true, deleteFromCollection: deleteFromCollection);
         }
 
         public static Task AddToCollection_Save(this SongItem[] songs)
@@ -325,8 +323,9 @@ namespace Music
             {
                 // Feedable items are swapped for their collection instance, and its feed reload
                 // starts before the page opens.
-                playlistItem = feedable.AddToCollection_NoSaveNoSync();
-                reloadTask = playlistItem.ReloadFeed(ReloadOption.ForceReloadFromSourceIfMoreThanShortDuration | ReloadOption.PopulateSongs);
+                var collectionItem = feedable.AddToCollection_NoSaveNoSync(null);
+                playlistItem = (PlaylistItem)collectionItem;
+                reloadTask = collectionItem.ReloadFeed(ReloadOption.ForceReloadFromSourceIfMoreThanShortDuration | ReloadOption.PopulateSongs);
             }
 
             if (playlistItem is CollectionCloudPlaylistItem playlistCloudItem)
@@ -354,7 +353,7 @@ namespace Music
             }
             else
             {
-                var item = PodcastData.Store.Instance.AddToCollection_NoSaveNoSync(podcastItem);
+                var item = PodcastData.Store.Instance.AddToCollection_NoSaveNoSync(podcastItem, null);
                 // The reload starts before the detail page opens, so the fetch overlaps the
                 // navigation.
                 Task reloadTask = item.ReloadFeed(ReloadOption.ForceReloadFromSourceIfMoreThanShortDuration | ReloadOption.PopulateSongs);
@@ -367,7 +366,7 @@ namespace Music
 
         public static async Task ShowPodcastDetailPage(this string /*!*/ feedUrl)
         {
-            var item = await PodcastData.Store.Instance.AddToCollection_NoSaveNoSync(feedUrl);
+            var item = await PodcastData.Store.Instance.AddToCollection_NoSaveNoSync(feedUrl, null);
             if (item.Code == ResultCode.Success)
                 await item.Result.ShowPodcastDetailPage(false);
             else UIManager.CheckResultAndShowMessageIfNeeded(item.Code);
@@ -480,7 +479,7 @@ namespace Music
             }
 
             // Downloads are deleted only after the subscription has been toggled.
-            await PodcastData.Store.Instance.ToggleSubscribe_SaveSync(feedUrl, registerLastEdit: false);
+            await PodcastData.Store.Instance.ToggleSubscribe_SaveSync(feedUrl, undo: false);
             if (songUniqueIds?.Length > 0)
                 await DownloadManager.Instance.DeleteIfDownloaded_Notify(songUniqueIds);
         }
@@ -494,7 +493,7 @@ namespace Music
                 if (songUniqueIds == null) return;
             }
 
-            PodcastData.Store.Instance.ToggleSubscribe_SaveSync(podcastItem, registerLastEdit: false);
+            PodcastData.Store.Instance.ToggleSubscribe_SaveSync(podcastItem, undo: false);
 
             if (songUniqueIds != null && songUniqueIds.Length > 0)
                 await DownloadManager.Instance.DeleteIfDownloaded_Notify(songUniqueIds);

@@ -115,13 +115,13 @@ namespace Music
                     // NowPlayingSongItem does not convert to SongItem.
                     return ItemActionHelper.ShowInfo((SongItem)(NowPlayingSongItem)item);
                 case SongItemActionType.AddToLibrary:
-                    return ItemActionHelper.AddToCollection_Save(songItem);
+                    return ItemActionHelper.AddToCollection_Save(new[] { songItem });
                 case SongItemActionType.Download:
-                    return ItemActionHelper.DownloadIfDownloadable(new NowPlayingSongItem[] { songItem });
+                    return ItemActionHelper.DownloadIfDownloadable(new NowPlayingSongItem[] { songItem }, true);
                 case SongItemActionType.PlayNext:
-                    return ItemActionHelper.AddToPlayNext(songItem);
+                    return ItemActionHelper.AddToPlayNext(new[] { songItem });
                 case SongItemActionType.AddToQueue:
-                    return ItemActionHelper.NowPlaying_AddAndPlayIfNew_Save(songItem);
+                    return ItemActionHelper.NowPlaying_AddAndPlayIfNew_Save(new[] { songItem });
                 case SongItemActionType.AddToButton:
                 case SongItemActionType.AddTo:
                     // The dialog runs without being awaited, so the method returns a completed
@@ -143,7 +143,7 @@ namespace Music
                     NowPlayingData.Store.Instance.Remove_Save_Undo_Notify(new NowPlayingSongItem[] { songItem });
                     break;
                 case SongItemActionType.DeleteDownload:
-                    return ItemActionHelper.DeleteDownload(songItem);
+                    return ItemActionHelper.DeleteDownload(new[] { songItem });
                 case SongItemActionType.DeleteFromLibrary:
                     NowPlayingData.Store.Instance.Remove_Save_Undo_Notify(new NowPlayingSongItem[] { songItem }, true);
                     break;
@@ -167,7 +167,7 @@ namespace Music
                     // dialog and remove cases, so the items must convert to both.
                     return ItemActionHelper.AddToCollection_Save(items.Cast<SongItem>().ToArray());
                 case SongItemActionType.Download:
-                    return ItemActionHelper.DownloadIfDownloadable(items.Cast<SongItem>().ToArray());
+                    return ItemActionHelper.DownloadIfDownloadable(items.Cast<SongItem>().ToArray(), true);
                 case SongItemActionType.PlayNext:
                     return ItemActionHelper.AddToPlayNext(items.Cast<SongItem>().ToArray());
                 case SongItemActionType.AddToQueue:

@@ -130,13 +130,13 @@ namespace Music
                 case SongItemActionType.Info:
                     return ItemActionHelper.ShowInfo((SongItem)item);
                 case SongItemActionType.AddToLibrary:
-                    return ItemActionHelper.AddToCollection_Save(item);
+                    return ItemActionHelper.AddToCollection_Save(new[] { item });
                 case SongItemActionType.Download:
-                    return ItemActionHelper.DownloadIfDownloadable(new PlaylistSongItem[] { item });
+                    return ItemActionHelper.DownloadIfDownloadable(new PlaylistSongItem[] { item }, true);
                 case SongItemActionType.PlayNext:
-                    return ItemActionHelper.AddToPlayNext(item);
+                    return ItemActionHelper.AddToPlayNext(new[] { item });
                 case SongItemActionType.AddToQueue:
-                    return ItemActionHelper.NowPlaying_AddAndPlayIfNew_Save(item);
+                    return ItemActionHelper.NowPlaying_AddAndPlayIfNew_Save(new[] { item });
                 case SongItemActionType.AddToButton:
                 case SongItemActionType.AddTo:
                     PlaylistSongItem[] items = { item };
@@ -152,10 +152,10 @@ namespace Music
                     break;
                 case SongItemActionType.Remove:
                     if (PlaylistItemNullable != null)
-                        ItemActionHelper.RemoveFromPlaylist_Save(PlaylistItemNullable, new[] { item });
+                        ItemActionHelper.RemoveFromPlaylist_Save(PlaylistItemNullable, new[] { item }, false);
                     break;
                 case SongItemActionType.DeleteDownload:
-                    return ItemActionHelper.DeleteDownload(item);
+                    return ItemActionHelper.DeleteDownload(new[] { item });
                 case SongItemActionType.DeleteFromLibrary:
                     if (PlaylistItemNullable != null)
                         ItemActionHelper.RemoveFromPlaylist_Save(PlaylistItemNullable, new[] { item }, true);
@@ -177,7 +177,7 @@ namespace Music
                     return ItemActionHelper.AddToCollection_Save(playlistSongItems1);
                 case SongItemActionType.Download:
                     PlaylistSongItem[] playlistSongItems2 = items.ToArray();
-                    return ItemActionHelper.DownloadIfDownloadable(playlistSongItems2);
+                    return ItemActionHelper.DownloadIfDownloadable(playlistSongItems2, true);
                 case SongItemActionType.PlayNext:
                     PlaylistSongItem[] playlistSongItems3 = items.ToArray();
                     return ItemActionHelper.AddToPlayNext(playlistSongItems3);
@@ -197,7 +197,7 @@ namespace Music
                     break;
                 case SongItemActionType.Remove:
                     if (PlaylistItemNullable != null)
-                        ItemActionHelper.RemoveFromPlaylist_Save(PlaylistItemNullable, items.ToArray());
+                        ItemActionHelper.RemoveFromPlaylist_Save(PlaylistItemNullable, items.ToArray(), false);
                     break;
                 case SongItemActionType.DeleteDownload:
                     PlaylistSongItem[] playlistSongItems6 = items.ToArray();

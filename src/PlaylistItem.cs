@@ -230,7 +230,7 @@ namespace Music
 				if (SoundCloudPlaylistData.Store.Instance.FeedItems.TryGetValue(playlistId, out var playlistItem3))
 					return (playlistItem3, true);
 
-				PlaylistItem playlistItem5 = null;
+				ISubscribableItem playlistItem5 = null;
 				if (playlistItemType == "c")
 				{
 					playlistItem5 = new CollectionCloudPlaylistItem
@@ -238,7 +238,7 @@ namespace Music
 						Name = playlistName,
 						Type = playlistType,
 						CloudPlaylist = new CloudPlaylist { BlobName = playlistId }
-					}.AddToCollection_NoSaveNoSync();
+					}.AddToCollection_NoSaveNoSync(null);
 				}
 				else if (playlistItemType == "y")
 				{
@@ -247,7 +247,7 @@ namespace Music
 						Name = playlistName,
 						Type = playlistType,
 						YouTubePlaylist = new YouTubePlaylistItem { id = playlistId }
-					}.AddToCollection_NoSaveNoSync();
+					}.AddToCollection_NoSaveNoSync(null);
 				}
 				else if (playlistItemType == "s")
 				{
@@ -256,13 +256,13 @@ namespace Music
 						Name = playlistName,
 						Type = playlistType,
 						SoundCloudPlaylist = new SoundCloudPlaylist { id = long.Parse(playlistId, NumberStyles.None, CultureInfo.InvariantCulture) }
-					}.AddToCollection_NoSaveNoSync();
+					}.AddToCollection_NoSaveNoSync(null);
 				}
 
 				if (playlistItem5 == null)
 					return (new PlaylistItem(), false);
 
-				return (playlistItem5, true);
+				return ((PlaylistItem)playlistItem5, true);
 			}
 			else if (playlistType == PlaylistType.AutoPodcast)
 			{
@@ -412,7 +412,7 @@ namespace Music
 			NotifyPropertyChanged(nameof(OfflineEnabled));
 			// The toggle is saved before downloads start; a download happens only when offline was
 			// just turned on.
-			await CollectionData.Save(false);
+			await CollectionData.Save(false, false);
 			DownloadIfOfflineEnabled(true);
 		}
 

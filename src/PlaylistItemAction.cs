@@ -124,7 +124,7 @@ namespace Music
                 // completed task.
                 case PlaylistItemActionType.ToggleSubscribe:
                     var subscribableItem = item as ISubscribableItem;
-                    subscribableItem?.ToggleSubscribe_SaveSync();
+                    subscribableItem?.ToggleSubscribe_SaveSync(false);
                     break;
 
                 case PlaylistItemActionType.PlayClick:
@@ -199,7 +199,7 @@ namespace Music
 
         protected virtual Task AddSongs(PlaylistItem playlistItem)
         {
-            return ItemActionHelper.ShowAddSongsPage(playlistItem);
+            return ItemActionHelper.ShowAddSongsPage(playlistItem, true);
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace Music
                 return item is ISubscribableItem && !YouTubePlaylistData.Store.Instance.AllMyYouTubePlaylistIds.Contains(item.PlaylistId);
             }
 
-            if (item.Equals(AppResource.String.title_favorites, PlaylistType.Custom))
+            if (item.Equals(AppResource.String.title_favorites, PlaylistType.Custom, string.Empty))
             {
                 return false;
             }

@@ -14,7 +14,7 @@ namespace Music
             {Resource.Id.delete_menu, (int)PlaylistItemActionType.Delete},
             {Resource.Id.add_songs_menu, (int)PlaylistItemActionType.AddSongs},
             {Resource.Id.cast_menu, (int)PlaylistItemActionType.Cast},
-            {Resource.Id.shuffle_menu, (int)PlaylistItemActionType.Shuffle},
+            {Resource.Id.shuffle_menu, (int)PlaylistItemActionType.ShufflePlay},
             {Resource.Id.add_podcast_episodes_menu, (int)PlaylistItemActionType.AddPodcastEpisodes},
         };
 

@@ -19,7 +19,7 @@ namespace Music
 
         public Task RegisterLastPlayed_Save(NowPlayingSongItem nowPlayingSong)
         {
-            RecentlyPlayedPlaylistItem.RegisterLastAddedLastPlayed(nowPlayingSong);
+            RecentlyPlayedPlaylistItem.RegisterLastAddedLastPlayed(new[] { nowPlayingSong });
             return Store.SaveAsync();
         }
 

@@ -25,3 +25,12 @@ public partial class rssChannelItemEnclosure
     [XmlAttribute]
     public string? url { get; set; }
 }
+
+/// <summary>
+/// A feed episode as song data; FeedUrl is not in the feed and is set from the owning podcast.
+/// </summary>
+[SongItemImpl(Type = typeof(PodcastSongItemImpl))]
+public class PodcastSong : rssChannelItem
+{
+    public string? FeedUrl { get; set; }
+}

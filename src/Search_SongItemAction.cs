@@ -167,9 +167,9 @@ namespace Music
                     songs = new[] { item };
                     return ItemActionHelper.DeleteDownload(songs);
                 case SongItemActionType.DeleteFromLibrary:
-                    // Uses the default delete option, unlike the library list, which passes
-                    // FromUser.
-                    CollectionData.Store.Instance.DeleteFromCollection_Save(new[] { item });
+                    // Leaves storage-provider files in place, unlike the library list, which
+                    // passes FromUser.
+                    CollectionData.Store.Instance.DeleteFromCollection_Save(new[] { item }, DeleteIfStorageProviderOption.DoNotDelete);
                     break;
             }
 
@@ -215,7 +215,7 @@ namespace Music
                     songs = items.ToArray();
                     return ItemActionHelper.DeleteDownload(songs);
                 case SongItemActionType.DeleteFromLibrary:
-                    CollectionData.Store.Instance.DeleteFromCollection_Save(items);
+                    CollectionData.Store.Instance.DeleteFromCollection_Save(items, DeleteIfStorageProviderOption.DoNotDelete);
                     break;
             }
 

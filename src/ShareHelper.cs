@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Globalization;
-using Music.Droid;
+using Music.D;
 
 namespace Music
 {

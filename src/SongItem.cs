@@ -328,7 +328,7 @@ namespace Music
         /// A preloaded item counts as downloadable by the user even when its file is already
         /// present.
         /// </summary>
-        public bool IsUserDownloadable => (DownloadState == DownloadManager.DownloadState.NotDownloaded || IsPreloaded);
+        public bool IsUserDownloadable => (DownloadState == DownloadManager.DownloadState.Streaming || IsPreloaded);
 
         /// <summary>
         /// Preloaded files never count as user downloads, which keeps the two states apart.

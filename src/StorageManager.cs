@@ -1,5 +1,3 @@
-using SelfBoxServerSide;
-
 namespace Music;
 
 /// <summary>

@@ -110,7 +110,7 @@ namespace Music
             if (undo)
             {
                 var undoTransaction = new UndoManager.UndoTransaction(
-                    UndoManager.UndoTransaction.PodCast, 
+                    1, 
                     () => 
                     {
                         ToggleSubscribe_NotSave(feedItem);

@@ -159,8 +159,8 @@ namespace Music
 		{
 			foreach (var x in AuthManager.GetUserIds(includeAnonymousSync))
 			{
-				var id = x.User;
-				var userId = x.UserId;
+				var id = x.userId;
+				var userId = x.userId;
 
 				// Blob names are built from the id normalised to lowercase letters, digits and
 				// hyphens, plus ".gz".
@@ -207,7 +207,7 @@ namespace Music
 			{
 				// Songs are passed in reverse order; AddSongs then gets one batch per playlist.
 				var songs = Enumerable.Reverse(x.Value);
-				x.Key.AddSongs(songs, silent: true);
+				x.Key.AddSongs(songs, removeFirst: false);
 			}
 		}
 

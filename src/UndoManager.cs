@@ -20,11 +20,11 @@ namespace Music
             readonly Action undoAction;
             readonly Action commitAction;
 
-            public UndoTransaction(int removeCount, Action undoAction, Action commitAction)
+            public UndoTransaction(int removeCount, Action undo, Action redo)
             {
                 RemoveCount = removeCount;
-                this.undoAction = undoAction;
-                this.commitAction = commitAction;
+                this.undoAction = undo;
+                this.commitAction = redo;
             }
 
             public int RemoveCount { get; }

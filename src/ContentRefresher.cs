@@ -8,8 +8,8 @@ namespace Music {
     /// Coordinates launch-time loading, config prompts, content refresh and collection sync; used
     /// as a single shared instance so the guard flags below apply app-wide.
     /// </summary>
-    public class ContentUpdateManager {
-        public static readonly ContentUpdateManager Instance = new ContentUpdateManager();
+    public class ContentRefresher {
+        public static readonly ContentRefresher Instance = new ContentRefresher();
 
         /// <summary>
         /// Throttles sync attempts; what the 600 means is defined by BurstManager.
@@ -113,7 +113,7 @@ namespace Music {
 
 
         // When we call this, update should have already been called.
-        public Task SyncYouTubePlaylistsFromUser() {
+        public static Task SyncYouTubePlaylistsFromUser() {
             return YouTubePlaylistSyncManager.SyncFromUser();
         }
 
@@ -122,15 +122,16 @@ namespace Music {
             return this.SyncCollectionAndOthers(fromUser: true, collectionLocalChanged: false, deviceStroageProgramtically: true, cloudStorageProgramtically: true);
         }
 
-        public async Task SyncCollectionChangeIfAutoSyncEnabled() {
+        public async Task SyncCollection() {
             if (AppSettingsData.Store.Instance.AutoSyncEnabled) {
                 await this.SyncCollectionAndOthers(fromUser: false, collectionLocalChanged: true, deviceStroageProgramtically: false, cloudStorageProgramtically: false);
             }
         }
 
         // When we call this, update should have already been called.
-        public Task SyncCollectionAndCloudAfterSignIn() {
-            return this.SyncCollectionAndOthers(fromUser: false, collectionLocalChanged: true, deviceStroageProgramtically: false, cloudStorageProgramtically: true);
+        public async Task SyncCollectionAndCloudAfterMainSignIn_InvalidateViews() {
+            await this.SyncCollectionAndOthers(fromUser: false, collectionLocalChanged: true, deviceStroageProgramtically: false, cloudStorageProgramtically: true);
+            CollectionData.Store.Instance.InvalidateViews(songsView: true, artistAlbumsView: true);
         }
 
         /// <summary>
@@ -195,7 +196,7 @@ namespace Music {
                             await UIManager.ShowRetailMessageBox(message, string.Empty, withCancel: false);
                         }
                         else {
-                            var result = await UIManager.ShowRetailMessageBox(message, string.Empty, AppResource.String.ButtonOk, string.Empty, AppResource.String.ButtonLater, withCancel: false);
+                            var result = await UIManager.ShowRetailMessageBox(message, string.Empty, AppResource.String.button_ok, string.Empty, AppResource.String.button_later, withCancel: false);
                             if (result != true) {
                                 shoudRedirect = false;
                             }
@@ -229,12 +230,12 @@ namespace Music {
                         // A configured message makes the update mandatory: the store opens
                         // whatever the user taps.
                         if (!string.IsNullOrEmpty(message)) {
-                            await UIManager.ShowRetailMessageBox(message, string.Empty, AppResource.String.ButtonOk, string.Empty, string.Empty);
+                            await UIManager.ShowRetailMessageBox(message, string.Empty, AppResource.String.button_ok, string.Empty, string.Empty);
                             PlatformUtilities.LaunchUrl(storeUrl);
                             return true;
                         }
 
-                        var result = await UIManager.ShowRetailMessageBox(AppResource.String.NewAppVersionMessage, string.Empty, AppResource.String.ButtonOk, string.Empty, AppResource.String.ButtonLater);
+                        var result = await UIManager.ShowRetailMessageBox(AppResource.String.message_new_version, string.Empty, AppResource.String.button_ok, string.Empty, AppResource.String.button_later);
                         if (result.Equals(true)) {
                             PlatformUtilities.LaunchUrl(storeUrl);
                             return true;
@@ -276,7 +277,7 @@ namespace Music {
                 await AppSettingsData.Store.SaveAsync();
 
                 if (await PlatformUtilities.SolicitReview()) {
-                    await UIManager.ShowRetailMessageBox(AppResource.String.ReviewDialogMessage, AppResource.String.ReviewDialogTitle, AppResource.String.ButtonOk);
+                    await UIManager.ShowRetailMessageBox(AppResource.String.review_message, AppResource.String.rating_message, AppResource.String.button_ok);
                     PlatformUtilities.LaunchUrl(storeUrl);
                     return true;
                 }
@@ -303,7 +304,7 @@ namespace Music {
             try {
                 var signedIn = await AuthManager.EnsureAuth(fromUser);
                 if (signedIn) {
-                    await SyncManager.Instance.Sync_NoThrow(collectionLocalChanged);
+                    await SyncManager.Sync_NoThrow(collectionLocalChanged, includeAnonymousSync: false);
                 }
 
                 // Both flags choose a full refresh; one flag refreshes only that storage; neither
@@ -312,7 +313,7 @@ namespace Music {
                     await StorageProvider.RefreshAllProgramatically();
                 }
                 else if (deviceStroageProgramtically) {
-                    await StorageProvider.RefreshDevice(deviceUpdateAllowed: false);
+                    await StorageProvider.RefreshDevice(fromUser: false);
                 }
                 else if (cloudStorageProgramtically) {
                     await StorageProvider.RefreshCloudProgramatically();

@@ -1,0 +1,17 @@
+namespace Music;
+
+/// <summary>
+/// The library's song table, keyed by unique id and saved apart from CollectionData, so playlist
+/// changes do not rewrite every song.
+/// </summary>
+public class CollectionSongsData
+{
+    public static readonly StorageInstance<CollectionSongsData> Store = new StorageInstance<CollectionSongsData>(OnLoaded);
+
+    private static void OnLoaded(CollectionSongsData instance)
+    {
+        instance.Songs ??= new OrdinalIgnoreCaseDictionary<CollectionSongItem>();
+    }
+
+    public OrdinalIgnoreCaseDictionary<CollectionSongItem> Songs { get; set; }
+}
