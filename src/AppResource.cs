@@ -130,6 +130,7 @@ public static class AppResource
         public static string toast_working { get; set; } = "Working...";
         public static string hint_message_search_no_results { get; set; } = "No results";
         public static string hint_message_loading { get; set; } = "Loading...";
+        public static string message_downloading { get; set; } = "Downloading...";
         public static string button_new_playlist { get; set; } = "New playlist";
         public static string title_playlist_name { get; set; } = "Playlist name";
         public static string message_invalid_playlist_name { get; set; } = "You already have a playlist with this name. Please enter a new name.";
@@ -244,6 +245,52 @@ public static class AppResource
     {
         public static int song_item_actions => _Microsoft.Android.Resource.Designer.ResourceConstant.Menu.song_item_actions;
         public static int chart_song_item_actions => _Microsoft.Android.Resource.Designer.ResourceConstant.Menu.chart_song_item_actions;
+    }
+
+    /// <summary>
+    /// Layouts of the list headers.
+    /// </summary>
+    public static class Layout
+    {
+        public static int fragment_addtoplaylist_header => _Microsoft.Android.Resource.Designer.ResourceConstant.Layout.fragment_addtoplaylist_header;
+        public static int main_chart_header => _Microsoft.Android.Resource.Designer.ResourceConstant.Layout.main_chart_header;
+        public static int main_cloudplaylist_header => _Microsoft.Android.Resource.Designer.ResourceConstant.Layout.main_cloudplaylist_header;
+    }
+
+    /// <summary>
+    /// Views of those headers.
+    /// </summary>
+    public static class Id
+    {
+        public static int main_header_addtoplaylist_playnext => _Microsoft.Android.Resource.Designer.ResourceConstant.Id.main_header_addtoplaylist_playnext;
+        public static int main_header_addtoplaylist_addqueue => _Microsoft.Android.Resource.Designer.ResourceConstant.Id.main_header_addtoplaylist_addqueue;
+        public static int main_header_addtoplaylist_newplaylist => _Microsoft.Android.Resource.Designer.ResourceConstant.Id.main_header_addtoplaylist_newplaylist;
+        public static int main_chart_refine_text => _Microsoft.Android.Resource.Designer.ResourceConstant.Id.main_chart_refine_text;
+        public static int main_cloudplaylist_chart_offlinemusic => _Microsoft.Android.Resource.Designer.ResourceConstant.Id.main_cloudplaylist_chart_offlinemusic;
+        public static int main_cloudplaylist_chart_billboard => _Microsoft.Android.Resource.Designer.ResourceConstant.Id.main_cloudplaylist_chart_billboard;
+        public static int main_cloudplaylist_chart_itunes => _Microsoft.Android.Resource.Designer.ResourceConstant.Id.main_cloudplaylist_chart_itunes;
+        public static int main_cloudplaylist_chart_refine => _Microsoft.Android.Resource.Designer.ResourceConstant.Id.main_cloudplaylist_chart_refine;
+        public static int main_cloudplaylist_chart_refine_text => _Microsoft.Android.Resource.Designer.ResourceConstant.Id.main_cloudplaylist_chart_refine_text;
+        public static int main_cloudplaylist_recommendedplaylist => _Microsoft.Android.Resource.Designer.ResourceConstant.Id.main_cloudplaylist_recommendedplaylist;
+    }
+
+    /// <summary>
+    /// Icons of the playback notification.
+    /// </summary>
+    public static class Drawable
+    {
+        public static int icon_notification_playing_white => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.icon_notification_playing_white;
+        public static int icon_notification_skip_previous => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.icon_notification_skip_previous;
+        public static int icon_notification_replay_10 => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.icon_notification_replay_10;
+        public static int exo_icon_play => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.exo_icon_play;
+        public static int exo_icon_pause => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.exo_icon_pause;
+        public static int icon_notification_skip_next => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.icon_notification_skip_next;
+        public static int icon_notification_forward_30 => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.icon_notification_forward_30;
+        public static int music_favorite_on => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.music_favorite_on;
+        public static int music_favorite_off => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.music_favorite_off;
+        public static int label_filled => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.label_filled;
+        public static int label_border_white => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.label_border_white;
+        public static int icon_notification_close => _Microsoft.Android.Resource.Designer.ResourceConstant.Drawable.icon_notification_close;
     }
 
     /// <summary>

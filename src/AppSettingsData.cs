@@ -72,6 +72,12 @@ public class AppSettingsData
     public int UserYouTubeKeyAttemptCount { get; set; }
 
     public List<SubscriptionSkuDetails> SubscriptionSkuDetails { get; set; }
+    public bool IsSubscribed { get; set; }
+
+    /// <summary>
+    /// No full-screen ad shows before this time.
+    /// </summary>
+    public long NextFullScreenAdShowTimeUtcTicks { get; set; }
 
     public bool AllowSoundCloudDownload() => SelfhostMode.HasFlag(SelfhostMode.Root);
 

@@ -34,5 +34,21 @@ namespace Music.D
          intent.PutExtra("Type", (int)playlistItem.Type);
          return AndroidHelper.StartActivityHelper(activity, intent, false);
       }
+
+      /// <summary>
+      /// The picked songs are added to the playlist, then the screen closes.
+      /// </summary>
+      protected override void OnCreate(Bundle? savedInstanceState)
+      {
+         base.OnCreate(savedInstanceState);
+         Title = AppResource.String.title_add_songs;
+         var playlistItem = PlaylistItem.GetOrEmpty(Intent!.GetStringExtra("Name"), (PlaylistType)Intent.GetIntExtra("Type", 0), null).playlistItem;
+         var fragment = SupportFragmentManager.GetOrCreate(Resource.Id.fragment_container, AddSongsFragment.NewInstance);
+         fragment.Completed += async (s, songs) =>
+         {
+            await playlistItem.AddToPlaylist_Save(songs);
+            Finish();
+         };
+      }
    }
 }

@@ -96,9 +96,9 @@ namespace Music.D
                         // event values small.
                         var ms = CommonUtilities.GetNumberBucket((DateTimeOffset.UtcNow - start).TotalMilliseconds, 3000);
                         Logger.LogEvent_Silence(logEventName,
-                            ("LoadResult", $"{t.Result.loadResult} EverLoaded({t.Result.everLoaded})"),
+                            ("LoadResult", $"{tcs.Task.Result.loadResult} EverLoaded({tcs.Task.Result.everLoaded})"),
                             ("LoadTime (msec)", ms),
-                            ($"LoadTime (msec) {t.Result.loadResult}", ms));
+                            ($"LoadTime (msec) {tcs.Task.Result.loadResult}", ms));
                     });
             }
 
@@ -118,11 +118,11 @@ namespace Music.D
                 this.lastAdLoadTime = DateTimeOffset.UtcNow;
                 // Ad load results serve as hints for connectivity: a success suggests online, a
                 // connectivity failure suggests offline.
-                ConnectivityHelper.Instance.SetPossibleState(ConnectivityState.Online, deferUpdate: true);
+                ConnectivityHelper.Instance.SetPossibleState(ConnectivityState.Online, doBackupCheck: true);
             }
             else if (loadResult == AdState.NoConnectivity)
             {
-                ConnectivityHelper.Instance.SetPossibleState(ConnectivityState.Offline, deferUpdate: true);
+                ConnectivityHelper.Instance.SetPossibleState(ConnectivityState.Offline, doBackupCheck: true);
             }
 
             // If there is no pending request, or the timeout already completed it, the result is

@@ -41,7 +41,7 @@ namespace Music.D
 		/// </summary>
 		public static Task<ICollection<SongItem>> ContentResolverQuery(Android.Net.Uri uri, SongCreatedBy songCreatedBy)
 		{
-			return Task.Run(() =>
+			return Task.Run<ICollection<SongItem>>(() =>
 			{
 				ScanResultList list = new ScanResultList();
 				try
@@ -153,6 +153,21 @@ namespace Music.D
 			return ContentResolverQuery(MediaStore.Audio.Media.ExternalContentUri, SongCreatedBy.Local);
 		}
 
+		/// <summary>
+		/// A null request result means no decision was made: nothing is deleted and no message is
+		/// shown.
+		/// </summary>
+		public override async Task<bool> RequestWritePermission(string uriRetriverKey, bool fromUser)
+		{
+			bool? storageWritePermissionGranted = await ActivityBase.RequestPermission(Android.Manifest.Permission.WriteExternalStorage, fromUser);
+			if (storageWritePermissionGranted == false && fromUser)
+			{
+				await ShowStoragePermissionMessageBox();
+			}
+
+			return storageWritePermissionGranted == true;
+		}
+
 		private static async Task ShowStoragePermissionMessageBox()
 		{
 			bool? askResult = await UIManager.ShowRetailMessageBox(AppResource.String.message_storage_permission, string.Empty, AppResource.String.button_enable, string.Empty, AppResource.String.button_later);
@@ -194,7 +209,7 @@ namespace Music.D
 			}
 
 			// Views are invalidated only when access flips between granted and not granted. A
-			// change from NotDetermined to Denied does not invalidate them.
+			// change from NeverAsk (not asked yet) to Denied does not invalidate them.
 			if (beforeState == PermissionState.Granted != granted)
 			{
 				CollectionData.Store.Instance.InvalidateViews(true, true);
@@ -202,7 +217,7 @@ namespace Music.D
 
 			// The settings prompt is shown only after an earlier answer exists, on a user action.
 			// A first-time denial shows only the system dialog.
-			if (beforeState != PermissionState.NotDetermined && granted == false && fromUser)
+			if (beforeState != PermissionState.NeverAsk && granted == false && fromUser)
 			{
 				await ShowStoragePermissionMessageBox();
 			}

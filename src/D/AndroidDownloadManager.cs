@@ -50,7 +50,7 @@ namespace Music.D
 
 			Context appContext = App.Instance.AppContext;
 			request.SetTitle(songItem.Name);
-			request.SetDescription(appContext.Resources.GetString(AppResource.String.message_downloading));
+			request.SetDescription(AppResource.String.message_downloading);
 
 			try
 			{

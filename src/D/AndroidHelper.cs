@@ -12,7 +12,6 @@ using Android.Graphics.Drawables;
 using Android.Media;
 using Android.Net;
 using Android.OS;
-using Android.Security;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
@@ -32,9 +31,8 @@ using Bumptech.Glide.Request;
 using Bumptech.Glide.Request.Target;
 using Bumptech.Glide.Request.Transition;
 using Java.Security;
-using Microsoft.AppCenter.Crashes;
-using Sentry;
 using static Android.Text.TextDirectionHeuristics;
+using Activity = Android.App.Activity;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using FragmentManager = AndroidX.Fragment.App.FragmentManager;
@@ -645,7 +643,7 @@ namespace Music.D
 
         /// <param name="content">string or Android.Views.View</param>
         /// <returns>true if positive, false if negative, otherwise null</returns>
-        public async Task<bool?> Show(object content, string title, string positiveButton, string negativeButton, string neutralButton, int? timeoutMsec) {
+        public async Task<bool?> Show(object content, string title, string positiveButton, string negativeButton, string neutralButton, int? timeoutMsec = null) {
             var tcs = new TaskCompletionSource<bool?>();
 
             var builder = new AlertDialog.Builder(activity);

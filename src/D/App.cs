@@ -32,6 +32,9 @@ public class App : Application
         AppContext = ApplicationContext;
 
         RegisterActivityLifecycleCallbacks(AppLifecycleTracker);
+
+        var sm = new MediaSessionManager();
+        Plugin.MediaManager.CrossMediaManager.Init(new AudioPlayer(sm), () => sm.NotificationManager);
     }
 
     /// <summary>

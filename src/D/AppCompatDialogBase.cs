@@ -1,4 +1,3 @@
-using ActivityManager;
 using Android.Views;
 using AndroidX.AppCompat.App;
 

@@ -5,7 +5,6 @@ using Com.Applovin.Mediation.Ads;
 using Android.Views;
 using Com.Applovin.Mediation;
 using Android.Runtime;
-using Microsoft.AppCenter.Analytics;
 
 namespace Music.D;
 /// <summary>

@@ -1,6 +1,7 @@
 using Android.Content;
 using Java.Lang;
 using Com.Applovin.Sdk;
+using Object = Java.Lang.Object;
 
 namespace Music.D;
 public class AppLovinInitListener : Object, AppLovinSdk.ISdkInitializationListener

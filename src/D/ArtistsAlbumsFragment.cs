@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
-using CollectionData;
+using static Music.CollectionData;
 
 namespace Music.D
 {

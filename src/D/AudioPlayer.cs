@@ -10,8 +10,6 @@ using Com.Google.Android.Exoplayer2.Video;
 
 using AndroidYouTubePlayer;
 
-using Music.Droid;
-
 using Plugin.MediaManager.Abstractions;
 using Plugin.MediaManager.Abstractions.Enums;
 using Plugin.MediaManager.Abstractions.EventArguments;
@@ -109,7 +107,7 @@ namespace Music.D
 					else if (Status == MediaPlayerStatus.Paused && mediaFile == statePausedFile)
 					{
 						Logger.LogEvent(nameof(AudioPlayer), ($"PlaySameFile_Resume", $"State: {Status} {log}"));
-						if (mediaFile.IsYouTube) await ResumeYouTube("Paused", mediaFile, session, fromUser ? YouTubeShowOptions.FocusOnPlay : YouTubeShowOptions.None);
+						if (mediaFile.IsYouTube) await ResumeYouTube("Paused", mediaFile, session, fromUser ? YouTubeShowOptions.OnPlay_ShowPermissionOrPromotionalToast | YouTubeShowOptions.FromUser_LaunchActivityIfFailed : YouTubeShowOptions.None);
 						else mediaPlayer!.PlayWhenReady = true;
 						return;
 					}
@@ -121,7 +119,7 @@ namespace Music.D
 					else if (Status == MediaPlayerStatus.Loading)
 					{
 						Logger.LogEvent(nameof(AudioPlayer), ($"PlaySameFile_DoNothing", $"State: {Status} {log}"));
-						if (mediaFile.IsYouTube) await ResumeYouTube("Buffering", mediaFile, session, fromUser ? YouTubeShowOptions.FocusOnPlay : YouTubeShowOptions.None);
+						if (mediaFile.IsYouTube) await ResumeYouTube("Buffering", mediaFile, session, fromUser ? YouTubeShowOptions.OnPlay_ShowPermissionOrPromotionalToast | YouTubeShowOptions.FromUser_LaunchActivityIfFailed : YouTubeShowOptions.None);
 						else mediaPlayer!.PlayWhenReady = true;
 						return;
 					}
@@ -146,7 +144,7 @@ namespace Music.D
 					// starts.
 					DeactivateExoPlayer();
 
-					await EnsureYouTubePlayerReady_Then(nameof(Play), mediaFile, fromUser ? YouTubeShowOptions.FocusOnPlayAndNotOpenActivity : YouTubeShowOptions.None, session, () =>
+					await EnsureYouTubePlayerReady_Then(nameof(Play), mediaFile, fromUser ? YouTubeShowOptions.OnPlay_ShowPermissionOrPromotionalToast : YouTubeShowOptions.None, session, () =>
 					{
 						SetNewCurrentFileAndUpdateMetadata(mediaFile);
 						youTubePlayState = YouTubePlayState.PlayNotStarted;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using AndroidX.RecyclerView.Widget;
-using CollectionData;
 
 namespace Music.D
 {

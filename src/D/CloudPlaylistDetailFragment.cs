@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Android.OS;
-using CollectionData;
 
 namespace Music.D
 {

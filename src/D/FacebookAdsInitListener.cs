@@ -3,6 +3,7 @@ using Android.Content;
 using Com.Facebook.Ads;
 using Application = Android.App.Application;
 using Environment = System.Environment;
+using Object = Java.Lang.Object;
 
 namespace Music.D;
 public class FacebookAdsInitListener : Object, AudienceNetworkAds.IInitListener

@@ -126,7 +126,7 @@ namespace Music.D
             private static async void PlayRefineType(bool landToOfflineMusic)
             {
                 var collectionData = CollectionData.Store.Instance;
-                collectionData.ChangeRefine(landToOfflineMusic ? RefineType.OfflineMusic : RefineType.MusicLibrary);
+                collectionData.ChangeRefine(landToOfflineMusic ? RefineType.OfflineMusic : RefineType.All);
                 if (collectionData.SongsView.Count > 0)
                 {
                     // Copied to an array so later view changes do not affect the queue being

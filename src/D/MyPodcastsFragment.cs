@@ -3,7 +3,7 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using System;
 using System.Collections.Generic;
-using static PodcastData;
+using static Music.PodcastData;
 
 namespace Music.D
 {

@@ -1,6 +1,6 @@
 using Plugin.MediaManager.Abstractions;
 using System.Collections.Generic;
-using NowPlayingData;
+using static Music.NowPlayingData;
 using Android.OS;
 using AndroidX.RecyclerView.Widget;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CollectionData;
 using Android.Views;
 using AndroidX.AppCompat.Widget;
 using System.Threading.Tasks;
@@ -134,6 +133,38 @@ namespace Music.D
             fragment.Arguments.PutInt(nameof(PlaylistItem.Type), (int)playlistItem.Type);
             fragment.Arguments.PutString(nameof(PlaylistItem.PlaylistId), playlistItem.PlaylistId);
             return fragment;
+        }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            var name = Arguments.GetString(nameof(PlaylistItem.Name));
+            var type = (PlaylistType)Arguments.GetInt(nameof(PlaylistItem.Type));
+            PlaylistItem = PlaylistItem.GetOrEmpty(name, type, Arguments.GetString(nameof(PlaylistItem.PlaylistId))).playlistItem;
+
+            itemAction = new PlaylistDetail_SongItemAction(PlaylistItem);
+            playlistDetailToolbarItemAction = new PlaylistDetail_ToolbarPlaylistItemAction();
+
+            isAddSongsSupported = playlistDetailToolbarItemAction.GetItemActionVisible(PlaylistItem, ActionType.AddSongs);
+            isSubscribeSupported = playlistDetailToolbarItemAction.GetItemActionVisible(PlaylistItem, ActionType.ToggleSubscribe);
+            isOfflineSupported = playlistDetailToolbarItemAction.GetItemActionVisible(PlaylistItem, ActionType.ToggleOffline);
+            // Artist and album search is offered except for the placeholder unknown artist or
+            // album name.
+            isSearchArtistAlbumSupported =
+                type == PlaylistType.Artist && name != AppResource.String.title_unknown_artist ||
+                type == PlaylistType.Album && name != AppResource.String.title_unknown_album;
+            // Reached only for the user's own YouTube playlists, which offer no subscribe.
+            isOpenYouTubeAppSupported = PlaylistItem is CollectionYouTubePlaylistItem;
+
+            // The screen is left first and the delete runs one second later, so the playlist is
+            // not removed while this screen still shows it.
+            playlistDetailToolbarItemAction.OnDeleteAction += async (s, deleteAction) =>
+            {
+                Activity.OnBackPressed();
+                await Task.Delay(1000);
+                deleteAction.Invoke();
+            };
         }
 
         public override void OnResume()

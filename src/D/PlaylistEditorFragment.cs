@@ -3,7 +3,6 @@ using Android.Views;
 using Android.OS;
 using Android.Widget;
 using System;
-using CollectionData;
 
 namespace Music.D
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PodcastData;
 using Android.Views;
 using AndroidX.AppCompat.Widget;
 using System.Threading.Tasks;
@@ -73,6 +72,16 @@ namespace Music.D
             // recreation.
             fragment.Arguments.PutString(nameof(PodcastItem.FeedUrl), podcastItem.FeedUrl);
             return fragment;
+        }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            // The item is resolved before any other member runs, because Items, the item action
+            // and the header all read podcastItem.
+            podcastItem = PodcastData.Store.Instance.GetFeedItem(Arguments.GetString(nameof(PodcastItem.FeedUrl)));
+            itemAction = new PodcastDetail_SongItemAction(podcastItem);
         }
 
         public override void OnResume()

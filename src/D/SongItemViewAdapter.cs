@@ -28,7 +28,7 @@ namespace Music.D
             RecyclerView recyclerView) :
             base
             (
-            itemLayoutResourceId: Resource.Layout.grid_row_cell,
+            itemLayoutId: Resource.Layout.grid_row_cell,
             fragment: fragment,
             recyclerView: recyclerView)
         {
@@ -63,12 +63,12 @@ namespace Music.D
             new SongItemViewHolder(view, this);
 
         /// <summary>
-        /// Persists the new order after a drag move. It saves neither locally nor remotely. As
-        /// async void, any exception surfaces on the synchronization context and cannot be awaited
-        /// by the caller.
+        /// Persists the new order after a drag move: the collection only, without the songs data
+        /// and without a sync. As async void, any exception surfaces on the synchronization
+        /// context and cannot be awaited by the caller.
         /// </summary>
         protected override async void SaveOnItemMoved() =>
-            await CollectionData.Save(saveLocal: false, saveRemote: false);
+            await CollectionData.Save(songsData: false, sync: false);
 
         /// <summary>
         /// Raises a change notification for every item that matches, not just the first. The index
@@ -82,7 +82,7 @@ namespace Music.D
             {
                 if (predicate((SongItem)(object)item))
                 {
-                    NotifyItemChangedInternal(positionInList: index, oldItem: item, newItem: item);
+                    NotifyItemChangedInternal(position: index, oldItem: item, newItem: item);
                 }
                 index++;
             }
@@ -135,9 +135,8 @@ namespace Music.D
                 var adapter = (SongItemViewAdapter<T>)Adapter;
                 var currentSong = (SongItem)(object)item;
                 // Runs before any field is read, so metadata prepared for this song shows up in
-                // the same bind. Notify is false, so this does not raise a change event for the
-                // same row again.
-                SongMetadataData.Store.Instance.OnBeforeBind(currentSong, notify: false);
+                // the same bind.
+                SongMetadataData.Store.Instance.OnBeforeBind(currentSong);
 
                 Name.Text = currentSong.Name;
 

@@ -26,7 +26,7 @@ namespace Music.D
         public static SongsFragment NewInstance(bool landToOfflineMusic)
         {
             CollectionData.Store.Instance.ChangeRefine(
-                landToOfflineMusic ? RefineType.OfflineMusic : RefineType.AllSongs);
+                landToOfflineMusic ? RefineType.OfflineMusic : RefineType.All);
             return new SongsFragment();
         }
 

@@ -10,9 +10,9 @@ using Android.Provider;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using AndroidResource = Music.Droid.Resource;
+using AndroidResource = Music.D.Resource;
 
-namespace Music.Droid
+namespace Music.D
 {
     public class FloatingViewManager
         : Java.Lang.Object, View.IOnTouchListener
@@ -49,7 +49,7 @@ namespace Music.Droid
         /// Before API 23 the overlay permission is granted at install, so CanDrawOverlays is only
         /// consulted from 23 on.
         /// </summary>
-        private static bool HasPermission
+        public static bool HasPermission
             => (int) Build.VERSION.SdkInt < 23 || Settings.CanDrawOverlays(App.Instance.AppContext);
 
         // Memoize because GetService() is expensive
@@ -104,7 +104,27 @@ namespace Music.Droid
 
         // Static helper methods
 
-        public static async Task<bool> EnsurePermission_TrueIfDialogShown()
+        /// <summary>
+        /// A hidden floating window can hold the player only where a window may be added at all.
+        /// </summary>
+        public static bool IsInvisibleFloatingSupported => HasPermission;
+
+        public static FloatingViewManager Instance
+        {
+            get
+            {
+                // Only creation is locked; the later calls are unsynchronized and assume the UI
+                // thread.
+                lock (Lock)
+                {
+                    return instance ??= new FloatingViewManager();
+                }
+            }
+        }
+
+        public DateTimeOffset LastFloatingClosedTime { get; private set; }
+
+        public static async Task<bool> EnsurePermission()
         {
             // It's Drawing over other apps Permission
             // https://developer.android.com/reference/android/Manifest.permission#SYSTEM_ALERT_WINDOW
@@ -121,15 +141,15 @@ namespace Music.Droid
                 // through to the snackbar path.
                 lastAskForPermission = DateTimeOffset.UtcNow;
                 var result = await UIManager.ShowRetailMessageBox(
-                    AppResource.String.DrawingOverOtherAppsPermissionMessage,
+                    AppResource.String.message_display_over_other_apps_permission,
                     string.Empty,
-                    AppResource.String.ButtonEnable, string.Empty,
-                    AppResource.String.ButtonLater,
+                    AppResource.String.button_enable, string.Empty,
+                    AppResource.String.button_later,
                     false);
                 // The result is a nullable bool; only an explicit Enable counts, while Later or
                 // dismissal yields false or null.
                 bool dialogShown = result == true;
-                Logger.LogEventNoMessage("DrawingOverOtherAppsPermission",
+                Logger.LogEvent("DrawingOverOtherAppsPermission",
                     ("DialogResult", $"{dialogShown} ({Build.VERSION.SdkInt})"));
                 if (dialogShown)
                 {
@@ -141,37 +161,21 @@ namespace Music.Droid
             }
             else
             {
-                SnackbarManager.Instance.ShowOneOff(
-                    AppResource.String.DrawingOverOtherAppsPermissionMessage,
-                    AppResource.String.ButtonEnable,
+                UIManager.ShowSnackbar(
+                    AppResource.String.message_display_over_other_apps_permission,
+                    AppResource.String.button_enable,
                     async () => await AskForPermission(false));
             }
             return false;
         }
 
-        public static OperationResult<bool> Show_TrueIfNewlyAdded(Com.Pierfrancescosoffritti.Androidyoutubeplayer.Player.YouTubePlayerView youTubePlayerView)
+        public static ResultCode Show(AndroidYouTubePlayer.YouTubePlayerView youTubePlayerView)
         {
             if (!HasPermission)
             {
-                return new OperationResult<bool>(ResultCode.DisplayOverOtherAppsPermissionDenied, false);
+                return ResultCode.DisplayOverOtherAppsPermissionDenied;
             }
-            // Only creation is locked; the later calls are unsynchronized and assume the UI
-            // thread.
-            lock (Lock)
-            {
-                if (instance == null)
-                {
-                    instance = new FloatingViewManager();
-                }
-            }
-            bool oldAddedToWindow = instance.addedToWindow;
-            bool succeed = instance.SetYouTubePlayerView(youTubePlayerView);
-            // Newly added means false before the call and true after; a failed or repeated add
-            // reports false.
-            bool newlyAdded = !oldAddedToWindow && instance.addedToWindow;
-            return new OperationResult<bool>(
-                succeed ? ResultCode.Success : ResultCode.Error,
-                newlyAdded);
+            return Instance.SetYouTubePlayerView(youTubePlayerView) ? ResultCode.Success : ResultCode.Error;
         }
 
         public static void Hide()
@@ -236,19 +240,19 @@ namespace Music.Droid
             // Checked again regardless of outcome, because the settings screen can be missing or
             // backed out of.
             bool granted = Settings.CanDrawOverlays(context);
-            Logger.LogEventNoMessage("DrawingOverOtherAppsPermission",
+            Logger.LogEvent("DrawingOverOtherAppsPermission",
                 ("Source", fromDialog ? "Dialog" : "Toast"),
                 ("Granted", $"{granted} ({Build.VERSION.SdkInt})"));
             return granted;
         }
 
-        private bool SetYouTubePlayerView(Com.Pierfrancescosoffritti.Androidyoutubeplayer.Player.YouTubePlayerView view)
+        private bool SetYouTubePlayerView(AndroidYouTubePlayer.YouTubePlayerView view)
         {
             try
             {
                 // Re-parents the player into the floating layout even if the window is already
                 // shown, so this also moves a view back from the activity.
-                AndroidHelper.TakeOwnership(floatingView, view);
+                view.AssignOwnership(floatingView);
                 if (!addedToWindow)
                 {
                     // http://developer.android.com/reference/android/view/WindowManager.LayoutParams.html
@@ -301,6 +305,7 @@ namespace Music.Droid
                     // Only cleared after a successful RemoveView; on failure the flag stays set
                     // and a later Hide retries.
                     addedToWindow = false;
+                    LastFloatingClosedTime = DateTimeOffset.UtcNow;
                 }
                 catch (Exception ex)
                 {

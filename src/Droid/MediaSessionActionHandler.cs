@@ -1,4 +1,4 @@
-namespace Music.Droid
+namespace Music.D
 {
     using Android.OS;
     using Android.Support.V4.Media.Session;
@@ -26,8 +26,7 @@ namespace Music.Droid
         {
             // Pauses without leaving foreground state, so the service and its notification remain
             // while paused.
-            var handler = await UniversalAudioService.GetInstance();
-            handler.PauseWithoutStopForeground();
+            await NowPlayingData.Store.Instance.Pause(false, true, nameof(OnPause));
         }
 
         public override async void OnSkipToNext()
@@ -46,7 +45,7 @@ namespace Music.Droid
 
         }
 
-        public async void HandleNotificationActions(string action)
+        public static async void HandleNotificationActions(string action)
         {
             var npd = NowPlayingData.Store.Instance;
 
@@ -87,7 +86,7 @@ namespace Music.Droid
                     // subscription, otherwise it toggles the track in favourites.
                     if (!string.IsNullOrEmpty(item.PodcastFeedUrl))
                     {
-                        await ItemActionHelper.ToggleSubscribe(item.PodcastFeedUrl, fromExternal: false);
+                        await ItemActionHelper.ToggleSubscribe(item.PodcastFeedUrl, popupDeleteDownloadConfirm: false);
                     }
                     else
                     {

@@ -1,8 +1,6 @@
 using Android.App;
-using Android.OS;
-using Android.Support.V7.App;
-using Plugin.CurrentActivity;
-using Plugin.MediaManager;
+using AndroidX.AppCompat.App;
+using Music.D;
 
 namespace Music.Droid
 {
@@ -12,13 +10,6 @@ namespace Music.Droid
     [Activity(Theme = "@style/Theme.Music.Splash", MainLauncher = true, NoHistory = true)]
     public class SplashActivity : AppCompatActivity
     {
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-
-            // Runs in OnCreate, so reporting starts before OnResume opens MainActivity.
-            AppCenterManager.Start();
-        }
         protected override void OnResume()
         {
             base.OnResume();
