@@ -1,5 +1,4 @@
 using Music.D;
-using Sentry;
 
 namespace Music
 {

@@ -75,6 +75,14 @@ namespace Android.App
 		internal Action<IDialogInterface>? DismissListener { get; set; }
 		internal Action<IDialogInterface>? CancelListener { get; set; }
 
-		void IDismissible.DismissByBack() => this.Cancel();
+		public bool Cancelable { get; set; } = true;
+
+		void IDismissible.DismissByBack()
+		{
+			if (this.Cancelable)
+			{
+				this.Cancel();
+			}
+		}
 	}
 }

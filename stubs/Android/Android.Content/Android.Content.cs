@@ -210,6 +210,10 @@ namespace Android.Content
 		public DialogClickEventArgs(int which) => this.Which = which;
 		public int Which { get; }
 	}
+
+	public class ActivityNotFoundException : Java.Lang.RuntimeException
+	{
+	}
 }
 
 namespace Android.Content.PM

@@ -35,5 +35,20 @@ namespace Android.Provider
 		public static bool DrawOverlaysAllowed { get; set; }
 
 		public static bool CanDrawOverlays(Context context) => DrawOverlaysAllowed;
+
+		/// <summary>Device settings by name; a fresh device has none but its id.</summary>
+		public static readonly Dictionary<string, string> Values = new() { [Secure.AndroidId] = "0123456789abcdef" };
+
+		public static class System
+		{
+			public static string? GetString(ContentResolver resolver, string name) => Values.GetValueOrDefault(name);
+		}
+
+		public static class Secure
+		{
+			public const string AndroidId = "android_id";
+
+			public static string? GetString(ContentResolver resolver, string name) => Values.GetValueOrDefault(name);
+		}
 	}
 }

@@ -39,7 +39,7 @@ namespace Android.Views
 		public Window(Context context)
 		{
 			this.Context = context;
-			this.DecorView = new FrameLayout(context);
+			this.DecorView = new FrameLayout(context) { Id = global::Android.Resource.Id.Content };
 		}
 
 		public Context Context { get; }

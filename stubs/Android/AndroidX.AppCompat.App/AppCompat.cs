@@ -80,6 +80,7 @@ namespace AndroidX.AppCompat.App
 		AlertDialog(Builder builder) : base(builder.Context)
 		{
 			this.builder = builder;
+			this.Cancelable = builder.Cancelable;
 			this.SetTitle(builder.TitleText);
 		}
 
@@ -122,6 +123,13 @@ namespace AndroidX.AppCompat.App
 			internal string? TitleText { get; private set; }
 			internal string? MessageText { get; private set; }
 			internal global::Android.Views.View? CustomView { get; private set; }
+			internal bool Cancelable { get; private set; } = true;
+
+			public Builder SetCancelable(bool cancelable)
+			{
+				this.Cancelable = cancelable;
+				return this;
+			}
 
 			public Builder SetTitle(string? title)
 			{

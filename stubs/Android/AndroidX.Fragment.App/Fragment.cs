@@ -16,6 +16,8 @@ namespace AndroidX.Fragment.App
 
 		public FragmentManager SupportFragmentManager => this.fragmentManager ??= new FragmentManager(this);
 
+		public virtual void OnAttachFragment(Fragment fragment) { }
+
 		protected override void OnCreate(Bundle? savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
@@ -311,6 +313,7 @@ namespace AndroidX.Fragment.App
 						f.Activity = this.host;
 						f.FragmentManager = this;
 						f.OnAttach(this.host);
+						this.host.OnAttachFragment(f);
 						f.OnCreate(null);
 						f.State = Fragment.CreatedState;
 						break;

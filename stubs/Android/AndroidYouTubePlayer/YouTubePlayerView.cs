@@ -17,6 +17,12 @@ namespace AndroidYouTubePlayer
 	{
 		public YouTubePlayerView(Context context) : base(context) { }
 
+		public Android.Views.View InflateCustomPlayerUI(int layoutId)
+		{
+			this.RemoveAllViews();
+			return Android.Views.View.Inflate(this.Context, layoutId, this);
+		}
+
 		public void Initialize(IYouTubePlayerInitListener listener)
 		{
 			var player = new Player();

@@ -8,9 +8,9 @@ namespace Google.Android.Material.Snackbar
 {
 	public class Snackbar : Java.Lang.Object
 	{
-		const int LengthIndefinite = -2;
-		const int LengthShort = -1;
-		const int LengthLong = 0;
+		public const int LengthIndefinite = -2;
+		public const int LengthShort = -1;
+		public const int LengthLong = 0;
 
 		static Snackbar? shown;
 		readonly List<BaseCallback> callbacks = new();
