@@ -1,4 +1,13 @@
-// The start: does the phone's part. It will boot the app's Application class, open the
-// MainLauncher activity, print the screen as text and take commands from standard input.
-// Until the app's UI builds (issues 4 and 5) it only reports that.
-Console.WriteLine("Music device: the app's UI does not build yet; nothing to start.");
+// Stand-in for the phone, the start: boots the app's Application class, which opens the MainLauncher activity, prints
+// the screen as text and runs the commands read from standard input (see Music.Device.DeviceConsole).
+using System.Reflection;
+using Music.Device;
+
+var application = DeviceConsole.FindApplication(Assembly.Load("Music"));
+if (application == null)
+{
+	Console.WriteLine("The app's UI is not in the build (no Application class in Music.dll): nothing to start.");
+	return;
+}
+
+DeviceConsole.Boot(application).Run(Console.In, Console.Out);
