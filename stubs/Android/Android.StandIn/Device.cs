@@ -101,6 +101,8 @@ namespace Android.StandIn
 		public static Application Boot(Type applicationType)
 		{
 			ReadManifest(applicationType.Assembly);
+			// As on a phone, the app's isolated storage lives in its private data folder.
+			System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory("files").AbsolutePath);
 			var application = Main.Invoke(() =>
 			{
 				var app = (Application)(applicationType.GetConstructor(new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }) is { } ctor
