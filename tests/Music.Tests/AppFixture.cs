@@ -39,6 +39,29 @@ public sealed class AppFixture : IAsyncLifetime
 
     public Task DisposeAsync() => this.Backend.StopAsync();
 
+    /// <summary>
+    /// Runs the start (stubs/Device) as its own process on the given device data folder, with the device network
+    /// pointed at the in-process backend, feeds it the commands and returns all it printed: a restart of the program.
+    /// </summary>
+    public string RunDeviceProcess(string dataDir, params string[] commands)
+    {
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Device.dll"))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            Environment = { ["ANDROID_DATA_DIR"] = dataDir, ["ANDROID_NETWORK"] = this.Network, ["ANDROID_MUSIC_DIR"] = Path.Combine(Root, "music") },
+        };
+        using var process = System.Diagnostics.Process.Start(start)!;
+        var output = process.StandardOutput.ReadToEndAsync();
+        foreach (var command in commands.Append("quit"))
+        {
+            process.StandardInput.WriteLine(command);
+        }
+        process.StandardInput.Close();
+        process.WaitForExit(120000);
+        return output.Result;
+    }
+
     /// <summary>Runs a command and returns the screen after it.</summary>
     public string Do(string command) => this.Phone.Execute(command);
 
