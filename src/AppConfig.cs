@@ -73,17 +73,17 @@ public class AppConfig
 }
 
 /// <summary>
-/// The ad unit ids of each ad provider, by the provider's name.
+/// The ad unit ids of each ad provider, by the provider's name; placeholders until the server's answer names its own.
 /// </summary>
 public class AdProviders
 {
-    public string[] AppLovinBannerAdProvider { get; set; } = [];
-    public string[] FacebookBannerAdProvider { get; set; } = [];
-    public string[] FacebookNativeAdProvider { get; set; } = [];
-    public string[] AppLovinInterstitialAdProvider { get; set; } = [];
-    public string[] FacebookInterstitialAdProvider { get; set; } = [];
-    public string[] AppLovinRewardedAdProvider { get; set; } = [];
-    public string[] FacebookRewardedAdProvider { get; set; } = [];
+    public string[] AppLovinBannerAdProvider { get; set; } = ["applovin-banner"];
+    public string[] FacebookBannerAdProvider { get; set; } = ["facebook-banner"];
+    public string[] FacebookNativeAdProvider { get; set; } = ["facebook-native"];
+    public string[] AppLovinInterstitialAdProvider { get; set; } = ["applovin-interstitial"];
+    public string[] FacebookInterstitialAdProvider { get; set; } = ["facebook-interstitial"];
+    public string[] AppLovinRewardedAdProvider { get; set; } = ["applovin-rewarded"];
+    public string[] FacebookRewardedAdProvider { get; set; } = ["facebook-rewarded"];
 
     public string[] GetAdUnitIds(string providerName) => typeof(AdProviders).GetProperty(providerName)?.GetValue(this) as string[] ?? [];
 }

@@ -128,7 +128,8 @@ namespace Music.Device
 			var intents = Phone.ExternalIntents;
 			foreach (var intent in intents.Skip(this.intentsSeen))
 			{
-				s.AppendLine($"external intent: {intent.Action} {intent.Data} {Quote(intent.GetStringExtra(Android.Content.Intent.ExtraText))}".TrimEnd());
+				var sent = intent.Extras?.Get(Android.Content.Intent.ExtraIntent) as Android.Content.Intent ?? intent;
+				s.AppendLine($"external intent: {intent.Action} {intent.Data} {Quote(sent.GetStringExtra(Android.Content.Intent.ExtraText))}".TrimEnd());
 			}
 
 			this.intentsSeen = intents.Count;

@@ -160,6 +160,7 @@ namespace Android.OS
 		public void PutString(string key, string? value) => this.values[key] = value;
 		public void PutInt(string key, int value) => this.values[key] = value;
 		public void PutBoolean(string key, bool value) => this.values[key] = value;
+		public Java.Lang.Object? Get(string key) => this.values.GetValueOrDefault(key) as Java.Lang.Object;
 		public string? GetString(string key) => this.values.GetValueOrDefault(key) as string;
 		public string? GetString(string key, string? defaultValue) => this.values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 		public int GetInt(string key, int defaultValue = 0) => this.values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
