@@ -152,6 +152,7 @@ public class HttpHelperTests
         {
             Environment.SetEnvironmentVariable("ANDROID_NETWORK", previous);
             server.Stop();
+            await ConnectivityHelper.Instance.GetConnectivityState(forceRefresh: true);
         }
     }
 }
