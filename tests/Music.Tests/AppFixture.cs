@@ -65,10 +65,10 @@ public sealed class AppFixture : IAsyncLifetime
     /// <summary>Runs a command and returns the screen after it.</summary>
     public string Do(string command) => this.Phone.Execute(command);
 
-    /// <summary>Goes back until the main screen is on top, then taps the tab.</summary>
+    /// <summary>Goes back until the main screen is on top, then taps the tab; toasts and snackbars leave by themselves.</summary>
     public string Home(string tab)
     {
-        while (Android.StandIn.Device.Activities.Count > 1 || Android.StandIn.Device.Overlays.Count > 0)
+        while (Android.StandIn.Device.Activities.Count > 1 || Android.StandIn.Device.Overlays.Any(o => o is not (Android.Widget.Toast or Google.Android.Material.Snackbar.Snackbar)))
         {
             this.Phone.Execute("back");
         }

@@ -269,11 +269,14 @@ namespace Android.StandIn
 			}
 		}
 
+		/// <summary>Granted permissions outlive the app's process, as on a phone: they are kept in the app's data folder.</summary>
+		static string GrantedFile => Path.Combine(DataDir, PackageName, "permissions");
+
 		internal static bool IsGranted(string permission)
 		{
 			lock (granted)
 			{
-				return granted.Contains(permission);
+				return granted.Contains(permission) || (File.Exists(GrantedFile) && File.ReadLines(GrantedFile).Contains(permission));
 			}
 		}
 
@@ -285,11 +288,11 @@ namespace Android.StandIn
 				{
 					lock (granted)
 					{
-						if (GrantPermissions)
+						if (GrantPermissions && granted.Add(p))
 						{
-							granted.Add(p);
+							File.AppendAllLines(GrantedFile, [p]);
 						}
-						return granted.Contains(p) ? Permission.Granted : Permission.Denied;
+						return IsGranted(p) ? Permission.Granted : Permission.Denied;
 					}
 				}).ToArray();
 				activity.PerformRequestPermissionsResult(requestCode, permissions, results);
