@@ -5,7 +5,7 @@ namespace Music
     /// <summary>
     /// A chart entry: a song to look up by name, not one that can be played as is.
     /// </summary>
-    public abstract class ChartSongItemBase : IEquatable<ChartSongItemBase>, IComparable<ChartSongItemBase>
+    public abstract class ChartSongItemBase : NotifyPropertyChangedBase, IEquatable<ChartSongItemBase>, IComparable<ChartSongItemBase>
     {
         public abstract string Name { get; set; }
         public abstract string Artist { get; set; }

@@ -30,7 +30,7 @@ public record Category(string Id, string Name, long[] Playlists);
 
 public record News(string Title, string Description, string InfoUrl, string Image);
 
-public record Charts(Dictionary<string, long[]> Billboard, Dictionary<string, long[]> Jamendo, Dictionary<string, long[]> ItunesSongs, Dictionary<string, long[]> ItunesPodcasts, Category[] Cloud, News[] News);
+public record Charts(Dictionary<string, long[]> Billboard, Dictionary<string, long[]> Jamendo, Dictionary<string, long[]> ItunesSongs, Dictionary<string, long[]> ItunesPodcasts, Category[] Cloud, long Recommended, News[] News);
 
 public record User(string Name, string DisplayName, string Email, string[] Providers);
 

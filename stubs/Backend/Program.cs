@@ -290,7 +290,7 @@ public static class Program
 		app.MapGet("/cf-media.sndcdn.com/{file}", (string file) => Track(file.Split('.')[0]));
 		app.MapGet("/www.youtube.com/watch", (HttpContext c) => Q(c, "v").StartsWith("yt") ? Track(Q(c, "v")[2..]) : Results.NotFound());
 
-		app.MapMethods("/{host}/{container}/{**blob}", ["GET", "HEAD", "PUT"], async (HttpContext c, string container, string blob) =>
+		app.MapMethods("/{host}/storage/{container}/{**blob}", ["GET", "HEAD", "PUT"], async (HttpContext c, string container, string blob) =>
 		{
 			var file = Path.Combine(d.Store, "blobs", container, blob);
 			if (c.Request.Method == "PUT")
@@ -330,6 +330,7 @@ public static class Program
 			"cloudplaylists" when name == "cloudcategories" => new XElement("CloudCategories", new XElement("Categories", charts.Cloud.Select(k => Shapes.CloudCategory(k, cat)))).ToString(),
 			"cloudplaylists" when charts.Cloud.FirstOrDefault(k => k.Id == name) is { } k => Shapes.CloudCategory(k, cat).ToString(),
 			"cloudplaylists" when cat.Playlists.FirstOrDefault(p => Shapes.CloudPlaylistBlobName(p) == name) is { } p => Shapes.CloudPlaylist(p, cat, true).ToString(),
+			"cloudplaylists" when name == "RecommendedPlaylistBlob" && cat.Playlist(charts.Recommended.ToString()) is { } p => Shapes.CloudPlaylist(p, cat, true).ToString(),
 			_ => null,
 		};
 		return text == null ? null : Shapes.Gzip(text);
