@@ -233,7 +233,8 @@ namespace Music
                 PodcastData.Store.Instance.EnsureOrdering_NotSave(this);
             }
 
-            if (populateSongs)
+            // Episodes already listed are kept current, so a refresh shows new episodes on an open page.
+            if (populateSongs || !IsSongCollectionEmpty)
             {
                 isModified = true;
                 Songs.Clear();

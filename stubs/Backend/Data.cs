@@ -69,10 +69,13 @@ public class Data(string dir, string store)
 	/// <summary>Episode count and latest publication date of a podcast, read from its feed file.</summary>
 	public (int Count, string Released) FeedInfo(Podcast p)
 	{
-		var items = XDocument.Load(Path.Combine(dir, "feeds", p.Feed)).Descendants("item").ToList();
+		var items = XDocument.Load(this.FeedFile(p.Feed)).Descendants("item").ToList();
 		var dates = items.Select(i => DateTimeOffset.Parse((string?)i.Element("pubDate") ?? "2000-01-01")).ToList();
 		return (items.Count, dates.Count == 0 ? "" : dates.Max().UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ"));
 	}
+
+	/// <summary>A feed file: the copy written to the store where there is one, else the data's.</summary>
+	public string FeedFile(string file) => File.Exists(Path.Combine(store, "feeds", file)) ? Path.Combine(store, "feeds", file) : Path.Combine(dir, "feeds", file);
 
 	/// <summary>The account's drive: its folder in the data joined with its folder in the store, less the files deleted through the API.</summary>
 	public List<DriveFile> Drive(string account) => this.DriveFolders(account)

@@ -1,6 +1,6 @@
 // Stand-in for the servers that the app calls: its own web functions and blob store, and the public endpoints its code names.
 // Requests arrive as /<original host>/<path>?<query> (the device network's rewriting); each answer is built from the data folder.
-// Options: --data <folder> (default: data beside the program), --store <folder> for what is uploaded (default: under the temp folder).
+// Options: --data <folder> (default: data beside the program), --store <folder> for what is uploaded and feeds that override the data's (default: under the temp folder).
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -285,7 +285,7 @@ public static class Program
 
 		app.MapGet("/media.example/{file}", (string file) => Existing(Path.Combine(d.Dir, "media", file)) is { } f ? Media(f) : Results.NotFound());
 		app.MapGet("/media.example/drives/{account}/{file}", (string account, string file) => d.Drive(account).FirstOrDefault(f => f.Name == file) is { } f ? Media(f.Path) : Results.NotFound());
-		app.MapGet("/feeds.example/{file}", (string file) => Existing(Path.Combine(d.Dir, "feeds", file)) is { } f ? Results.File(f, "application/rss+xml", lastModified: File.GetLastWriteTimeUtc(f)) : Results.NotFound());
+		app.MapGet("/feeds.example/{file}", (string file) => Existing(d.FeedFile(file)) is { } f ? Results.File(f, "application/rss+xml", lastModified: File.GetLastWriteTimeUtc(f)) : Results.NotFound());
 		app.MapGet("/mp3d.jamendo.com/download/track/{id}/mp32", (string id) => Track(id));
 		app.MapGet("/cf-media.sndcdn.com/{file}", (string file) => Track(file.Split('.')[0]));
 		app.MapGet("/www.youtube.com/watch", (HttpContext c) => Q(c, "v").StartsWith("yt") ? Track(Q(c, "v")[2..]) : Results.NotFound());
