@@ -77,6 +77,10 @@ namespace Music.D
                     await NowPlayingData.Store.Instance.PlayNext(fromExternal: false);
                 }
             }
+            else if ("com.xamarin.action.STOP".Equals(action))
+            {
+                await npd.Stop();
+            }
             else if ("com.xamarin.action.TOGGLEFAVORITE".Equals(action))
             {
                 var item = npd.CurrentTrack;

@@ -288,7 +288,10 @@ public static class Program
 		app.MapGet("/feeds.example/{file}", (string file) => Existing(Path.Combine(d.Dir, "feeds", file)) is { } f ? Results.File(f, "application/rss+xml", lastModified: File.GetLastWriteTimeUtc(f)) : Results.NotFound());
 		app.MapGet("/mp3d.jamendo.com/download/track/{id}/mp32", (string id) => Track(id));
 		app.MapGet("/cf-media.sndcdn.com/{file}", (string file) => Track(file.Split('.')[0]));
-		app.MapGet("/www.youtube.com/watch", (HttpContext c) => Q(c, "v").StartsWith("yt") ? Track(Q(c, "v")[2..]) : Results.NotFound());
+		// The embedded player's page of a video: its player response gives the length.
+		app.MapGet("/www.youtube.com/embed/{id}", (string id) => id.StartsWith("yt") && d.Catalog.Track(id[2..]) is { } t
+			? Results.Content($"<script>var ytInitialPlayerResponse = {{\"videoDetails\":{{\"videoId\":\"{id}\",\"lengthSeconds\":\"{t.Duration}\"}}}};</script>", "text/html")
+			: Results.NotFound());
 
 		app.MapMethods("/{host}/{container}/{**blob}", ["GET", "HEAD", "PUT"], async (HttpContext c, string container, string blob) =>
 		{

@@ -17,7 +17,7 @@ using Resources = Android.Content.Res.Resources;
 namespace Music.Device
 {
 	/// <summary>
-	/// The screen as text and the commands of the start: tap, long, type, submit, back, up, menu, notify, wait, screen.
+	/// The screen as text and the commands of the start: tap, long, drag, type, submit, back, up, menu, notify, wait, screen.
 	/// Parts that come and go (messages, notifications, external intents, errors) are printed once, when new.
 	/// </summary>
 	public class DeviceConsole
@@ -66,6 +66,7 @@ namespace Music.Device
 				"" or "screen" => null,
 				"tap" => Touch(rest, false, menu),
 				"long" => Touch(rest, true, menu),
+				"drag" => Drag(rest),
 				"type" => TypeText(rest),
 				"submit" => Submit(rest),
 				"back" => Done(Phone.Back),
@@ -73,7 +74,7 @@ namespace Music.Device
 				"menu" => this.OpenMenu(),
 				"notify" => Notify(rest),
 				"wait" => Done(() => Thread.Sleep(int.TryParse(rest, out var ms) ? ms : 1000)),
-				_ => $"unknown command '{verb}': tap, long, type, submit, back, up, menu, notify, wait, screen, quit",
+				_ => $"unknown command '{verb}': tap, long, drag, type, submit, back, up, menu, notify, wait, screen, quit",
 			};
 			Phone.Idle(10000, QuietMillis);
 			return (note == null ? string.Empty : note + "\n") + this.Screen();
@@ -402,6 +403,48 @@ namespace Music.Device
 			Phone.Idle(10000, QuietMillis);
 			Phone.Do(() => target.DispatchTouchEvent(MotionEvent.Obtain(time, Environment.TickCount64, MotionEventActions.Up, x, y, 0)));
 		}
+
+		/// <summary>
+		/// "drag name [n] to name [m]": a finger down on the first view, moved in steps onto the middle of the second, then lifted
+		/// (e.g. a row's drag handle onto another row); the nearest view holding both gets the events, and may intercept them.
+		/// </summary>
+		static string? Drag(string argument)
+		{
+			var to = argument.IndexOf(" to ", StringComparison.Ordinal);
+			var (from, fromError) = to > 0 ? Pick(argument[..to], false) : (null, "drag <name> [n] to <name> [m]");
+			var (onto, ontoError) = to > 0 ? Pick(argument[(to + 4)..], false) : (null, null);
+			if (from is not View start || onto is not View end)
+			{
+				return fromError ?? ontoError ?? "only views can be dragged";
+			}
+
+			var time = Environment.TickCount64;
+			var (group, x, y, x2, y2) = Phone.Invoke(() =>
+			{
+				var group = start.Parent as View;
+				while (group != null && Within(end, group) == null)
+				{
+					group = group.Parent as View;
+				}
+
+				var (ax, ay) = Aim(start);
+				var (sx, sy) = Within(start, group)!.Value;
+				var (ex, ey) = Within(end, group)!.Value;
+				return (group!, sx + ax, sy + ay, ex + end.Width / 2f, ey + end.Height / 2f);
+			});
+			Phone.Do(() => group.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, x, y, 0)));
+			for (var step = 1; step <= 10; step++)
+			{
+				Phone.Do(() => group.DispatchTouchEvent(MotionEvent.Obtain(time, Environment.TickCount64, MotionEventActions.Move, x + (x2 - x) * step / 10, y + (y2 - y) * step / 10, 0)));
+			}
+
+			Phone.Do(() => group.DispatchTouchEvent(MotionEvent.Obtain(time, Environment.TickCount64, MotionEventActions.Up, x2, y2, 0)));
+			return null;
+		}
+
+		/// <summary>The view's position in the group, or null when the group does not hold it.</summary>
+		static (float X, float Y)? Within(View view, View? group) =>
+			view == group ? (0, 0) : view.Parent is View parent && Within(parent, group) is var (x, y) ? (x + view.GetX(), y + view.GetY()) : null;
 
 		static (float X, float Y) Aim(View view)
 		{

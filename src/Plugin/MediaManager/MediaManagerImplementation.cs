@@ -16,6 +16,7 @@ namespace Plugin.MediaManager
     {
         private readonly Func<IMediaNotificationManager> notificationManager;
         private Func<IMediaFile, Task> beforePlay;
+        private IMediaFile handedFile;
 
         public MediaManagerImplementation(IPlaybackManager playbackManager, Func<IMediaNotificationManager> notificationManager)
         {
@@ -83,6 +84,7 @@ namespace Plugin.MediaManager
                 return;
             }
 
+            handedFile = file;
             await PlaybackManager.Play(fromUser, file);
         }
 
@@ -92,6 +94,7 @@ namespace Plugin.MediaManager
 
         public void Stop()
         {
+            handedFile = null;
             PlaybackManager.Stop();
             MediaNotificationManager?.StopNotifications();
         }
@@ -124,7 +127,8 @@ namespace Plugin.MediaManager
         }
 
         /// <summary>
-        /// At the first file, the first file starts again from its beginning.
+        /// At the first file, the first file starts again from its beginning, or plays if the
+        /// player holds another file (a stopped YouTube video stays loaded, paused).
         /// </summary>
         public async Task PlayPrevious(bool fromUser)
         {
@@ -140,7 +144,7 @@ namespace Plugin.MediaManager
             {
                 queue.SetIndexAsCurrent(queue.Count - 1);
             }
-            else if (Status != MediaPlayerStatus.Stopped)
+            else if (Status != MediaPlayerStatus.Stopped && handedFile == queue.Current)
             {
                 SeekTo(0, true);
                 return;
