@@ -79,7 +79,7 @@ public class SyncData
             var bytes = result.Result;
             using (var stream = bytes.Length > 1 && bytes[0] == 0x1f && bytes[1] == 0x8b ? new GZipStream(new MemoryStream(bytes), CompressionMode.Decompress) : (Stream)new MemoryStream(bytes))
             {
-                syncData = CommonUtilities.Deserialize_Throwable<SyncData>(stream);
+                syncData = (SyncData)new System.Xml.Serialization.XmlSerializer(typeof(SyncData)).Deserialize(new StreamReader(stream));
             }
         }
         catch (Exception e)

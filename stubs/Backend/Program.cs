@@ -62,6 +62,7 @@ public static class Program
 			"soundcloudstream" or "soundclouddownload" => track == null ? Results.NotFound() : Results.Text(Shapes.StreamUrl(track)),
 			"jamendokeys" => Results.Text(string.Join(';', d.Accounts.JamendoClientIds)),
 			"autocomplete" => Results.Text(Shapes.Suggestions(cat, q), "text/javascript; charset=utf-8"),
+			"appconfig" => Results.File(Path.Combine(d.Dir, "appconfig.json"), "application/json"),
 			"keyupload" => d.Accounts.YouTubeKeys.Contains(q) ? Results.Ok() : Error(400, "API key not valid"),
 			"coverart" => cat.Tracks.FirstOrDefault(t => t.Title.Equals(q, StringComparison.OrdinalIgnoreCase) && t.Artist.Equals(q2, StringComparison.OrdinalIgnoreCase)) is { } t ? Results.Text(Data.MediaUrl + "cover.png") : Results.NotFound(),
 			_ => Results.NotFound(),
@@ -190,6 +191,8 @@ public static class Program
 		app.MapGet("/accounts.google.com/o/oauth2/v2/auth", (HttpContext c) => Authorize(c, "google"));
 		app.MapGet("/login.microsoftonline.com/common/oauth2/v2.0/authorize", (HttpContext c) => Authorize(c, "microsoft"));
 		app.MapGet("/www.dropbox.com/oauth2/authorize", (HttpContext c) => Authorize(c, "dropbox"));
+		// The app's web page that Dropbox redirects to hands the code on to the app's own scheme.
+		app.MapGet("/bralabex.example/auth", (HttpContext c) => Results.Redirect("info.bralabex.20863://auth" + c.Request.QueryString));
 		app.MapPost("/www.googleapis.com/oauth2/v4/token", (Delegate)Token);
 		app.MapPost("/login.microsoftonline.com/common/oauth2/v2.0/token", (Delegate)Token);
 		app.MapPost("/www.dropbox.com/oauth2/token", (Delegate)Token);

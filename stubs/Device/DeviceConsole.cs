@@ -423,7 +423,7 @@ namespace Music.Device
 				return Query(item, text, false);
 			}
 
-			switch (target)
+			switch (target is Google.Android.Material.TextField.TextInputLayout { EditText: { } inner } ? inner : target)
 			{
 				case SearchView search:
 					Phone.Do(() => search.SetQuery(text, false));

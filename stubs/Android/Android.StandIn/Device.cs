@@ -359,6 +359,10 @@ namespace Android.StandIn
 				{
 					externalIntents.Add(intent);
 				}
+				if (intent.Action == Intent.ActionView && intent.Data?.Scheme is "http" or "https")
+				{
+					Browse(intent.Data.ToString());
+				}
 				if (resultTarget is var (caller, requestCode))
 				{
 					Main.Post(() => caller.PerformActivityResult(requestCode, Result.Canceled, null));
@@ -366,6 +370,22 @@ namespace Android.StandIn
 				return;
 			}
 			Main.Post(() => Launch(type, intent, resultTarget));
+		}
+
+		/// <summary>The browser: loads the page over the device network; a redirect to another app's scheme opens that app.</summary>
+		static async void Browse(string url)
+		{
+			try
+			{
+				using var response = await Android.Net.DeviceHttp.GetAsync(url, null);
+				if (response.Headers.Location is { IsAbsoluteUri: true } location)
+				{
+					StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(location.OriginalString)));
+				}
+			}
+			catch (HttpRequestException)
+			{
+			}
 		}
 
 		static void Launch(Type type, Intent intent, (Activity Caller, int RequestCode)? resultTarget)

@@ -2,8 +2,8 @@
 namespace Xamarin.Android.Net;
 
 /// <summary>
-/// Sends https://host/path?q to $ANDROID_NETWORK/host/path?q and follows redirects itself, so every hop
-/// goes the same way; the response's RequestMessage carries the last original address.
+/// Sends https://host/path?q to $ANDROID_NETWORK/host/path?q and follows http(s) redirects itself, so every hop
+/// goes the same way (a redirect to another scheme is answered as it is); the response's RequestMessage carries the last original address.
 /// </summary>
 public class AndroidMessageHandler : HttpMessageHandler
 {
@@ -32,9 +32,9 @@ public class AndroidMessageHandler : HttpMessageHandler
 
             var response = await inner.SendAsync(forwarded, cancellationToken).ConfigureAwait(false);
             var status = (int)response.StatusCode;
-            if (status is 301 or 302 or 303 or 307 or 308 && response.Headers.Location != null && hop < MaxRedirects)
+            if (status is 301 or 302 or 303 or 307 or 308 && response.Headers.Location is { } location && (!location.IsAbsoluteUri || location.Scheme.StartsWith("http")) && hop < MaxRedirects)
             {
-                uri = new Uri(uri, response.Headers.Location);
+                uri = new Uri(uri, location);
                 if (status is 301 or 302 or 303 && method != HttpMethod.Head)
                 {
                     method = HttpMethod.Get;
