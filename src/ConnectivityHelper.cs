@@ -122,9 +122,9 @@ namespace Music
 
             try
             {
-                using (WebClient wc = new WebClient())
+                using (var client = new System.Net.Http.HttpClient(new Xamarin.Android.Net.AndroidMessageHandler()))
                 {
-                    using (System.IO.Stream stream = wc.OpenRead(url))
+                    using (System.IO.Stream stream = await client.GetStreamAsync(url).ConfigureAwait(false))
                     {
                     }
                 }

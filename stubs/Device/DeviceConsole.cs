@@ -418,6 +418,11 @@ namespace Music.Device
 		{
 			var (name, text) = Split(argument);
 			var (target, error) = Pick(name, false);
+			if (target is Google.Android.Material.TextField.TextInputLayout box)
+			{
+				target = box.EditText;
+			}
+
 			if (target is IMenuItem { ActionView: SearchView } item)
 			{
 				return Query(item, text, false);

@@ -101,6 +101,8 @@ namespace Android.StandIn
 		public static Application Boot(Type applicationType)
 		{
 			ReadManifest(applicationType.Assembly);
+			// The phone's language is English; an Android app's runtime takes its UI culture from it.
+			System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 			// As on a phone, the app's isolated storage lives in its private data folder.
 			System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory("files").AbsolutePath);
 			var application = Main.Invoke(() =>

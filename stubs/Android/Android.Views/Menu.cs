@@ -145,6 +145,7 @@ namespace Android.Views
 				return false;
 			}
 			this.IsActionViewExpanded = true;
+			(this.ActionView as AndroidX.AppCompat.Widget.SearchView)?.OnActionViewExpanded();
 			return true;
 		}
 

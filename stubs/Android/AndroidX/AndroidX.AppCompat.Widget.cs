@@ -65,6 +65,9 @@ namespace AndroidX.AppCompat.Widget
 			}
 		}
 
+		/// <summary>Expanded in the toolbar, the query field takes the focus as the keyboard opens.</summary>
+		internal void OnActionViewExpanded() => this.queryText.RequestFocus();
+
 		public override void ClearFocus()
 		{
 			this.queryText.ClearFocus();
