@@ -374,7 +374,7 @@ namespace Music
 		{
 			var playlistItem = new PlaylistItem { Name = name, Type = playlistType };
 
-			if (Playlists.InsertInOrder(playlistItem, replaceExisting: true))
+			if (Playlists.InsertInOrder(playlistItem, replaceExisting: false))
 			{
 				return playlistItem;
 			}

@@ -69,9 +69,11 @@ namespace Music
             }
 
             // At either end, a missing neighbour is stood in for by one KeyDistance beyond the
-            // other. If the list holds only this item, both are null and this throws.
-            long prevKey = prev == null ? next.OrderingKey - KeyDistance : prev.OrderingKey;
-            long nextKey = next == null ? prev.OrderingKey + KeyDistance : next.OrderingKey;
+            // other, in the list's direction: the item's old key lies on the far side of that
+            // neighbour, as it came from there (lists in descending key order go the other way).
+            // If the list holds only this item, both are null and this throws.
+            long prevKey = prev == null ? next.OrderingKey - Math.Sign(orderingAware.OrderingKey - next.OrderingKey) * KeyDistance : prev.OrderingKey;
+            long nextKey = next == null ? prev.OrderingKey + Math.Sign(prev.OrderingKey - orderingAware.OrderingKey) * KeyDistance : next.OrderingKey;
             // Each key is halved before adding so the sum cannot overflow a long. Example: keys of
             // 20000 and 30000 give 25000.
             orderingAware.OrderingKey = (prevKey / 2) + (nextKey / 2);

@@ -12,6 +12,7 @@ namespace Music
         private static readonly Dictionary<int, int> ReosourceIdToActionTypes = new()
         {
             {Resource.Id.delete_menu, (int)PlaylistItemActionType.Delete},
+            {Resource.Id.rename_menu, (int)PlaylistItemActionType.Rename},
             {Resource.Id.add_songs_menu, (int)PlaylistItemActionType.AddSongs},
             {Resource.Id.cast_menu, (int)PlaylistItemActionType.Cast},
             {Resource.Id.shuffle_menu, (int)PlaylistItemActionType.ShufflePlay},

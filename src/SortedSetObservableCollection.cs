@@ -14,13 +14,20 @@ namespace Music
 
         /// <summary>
         /// Returns true when the item is now in the collection: inserted at its place, or put in place of
-        /// the item comparing equal when replaceExisting is set. Returns false when an equal item is kept.
+        /// the item comparing equal when replaceExisting is set. Returns false and changes nothing when an
+        /// equal item is kept, or when the collection already holds the item (its sort key may have changed
+        /// since, as a played playlist's does).
         /// </summary>
         public bool InsertInOrder(T item, bool replaceExisting = false)
         {
             var index = this.BinarySearchIndexOf(item, Comparer<T>.Default);
             if (index < 0)
             {
+                if (Contains(item))
+                {
+                    return false;
+                }
+
                 InsertItem(~index, item);
                 return true;
             }

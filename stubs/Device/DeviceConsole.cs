@@ -10,6 +10,7 @@ using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.BottomSheet;
 using Google.Android.Material.Snackbar;
 using Google.Android.Material.Tabs;
+using Google.Android.Material.TextField;
 using ActionMode = AndroidX.AppCompat.View.ActionMode;
 using Phone = Android.StandIn.Device;
 using Resources = Android.Content.Res.Resources;
@@ -17,7 +18,7 @@ using Resources = Android.Content.Res.Resources;
 namespace Music.Device
 {
 	/// <summary>
-	/// The screen as text and the commands of the start: tap, long, type, submit, back, up, menu, notify, wait, screen.
+	/// The screen as text and the commands of the start: tap, long, drag, type, submit, back, up, menu, notify, wait, screen.
 	/// Parts that come and go (messages, notifications, external intents, errors) are printed once, when new.
 	/// </summary>
 	public class DeviceConsole
@@ -66,6 +67,7 @@ namespace Music.Device
 				"" or "screen" => null,
 				"tap" => Touch(rest, false, menu),
 				"long" => Touch(rest, true, menu),
+				"drag" => Drag(rest),
 				"type" => TypeText(rest),
 				"submit" => Submit(rest),
 				"back" => Done(Phone.Back),
@@ -73,7 +75,7 @@ namespace Music.Device
 				"menu" => this.OpenMenu(),
 				"notify" => Notify(rest),
 				"wait" => Done(() => Thread.Sleep(int.TryParse(rest, out var ms) ? ms : 1000)),
-				_ => $"unknown command '{verb}': tap, long, type, submit, back, up, menu, notify, wait, screen, quit",
+				_ => $"unknown command '{verb}': tap, long, drag, type, submit, back, up, menu, notify, wait, screen, quit",
 			};
 			Phone.Idle(10000, QuietMillis);
 			return (note == null ? string.Empty : note + "\n") + this.Screen();
@@ -403,6 +405,49 @@ namespace Music.Device
 			Phone.Do(() => target.DispatchTouchEvent(MotionEvent.Obtain(time, Environment.TickCount64, MotionEventActions.Up, x, y, 0)));
 		}
 
+		/// <summary>"drag name to name": a finger down on the first view, moved onto the second and lifted, as their nearest common parent dispatches it.</summary>
+		static string? Drag(string argument)
+		{
+			var names = argument.Split(" to ", 2, StringSplitOptions.TrimEntries);
+			var (from, error) = Pick(names[0], false);
+			var (to, toError) = names.Length == 2 ? Pick(names[1], false) : (null, "drag <view> to <view>");
+			if (from is not View start || to is not View end)
+			{
+				return error ?? toError ?? "only views can be dragged";
+			}
+
+			var time = Environment.TickCount64;
+			var (group, a, b) = Phone.Invoke(() =>
+			{
+				var group = (View)end.Parent!;
+				while (!IsWithin(start, group))
+				{
+					group = (View)group.Parent!;
+				}
+
+				return (group, Centre(start, group), Centre(end, group));
+			});
+			foreach (var (action, x, y) in new[] { (MotionEventActions.Down, a.X, a.Y), (MotionEventActions.Move, a.X, a.Y + 20), (MotionEventActions.Move, b.X, b.Y), (MotionEventActions.Up, b.X, b.Y) })
+			{
+				Phone.Do(() => group.DispatchTouchEvent(MotionEvent.Obtain(time, Environment.TickCount64, action, x, y, 0)));
+			}
+
+			return null;
+		}
+
+		static bool IsWithin(View view, View group) => view == group || view.Parent is View parent && IsWithin(parent, group);
+
+		static (float X, float Y) Centre(View view, View group)
+		{
+			var (x, y) = (view.Width / 2f, view.Height / 2f);
+			for (var v = view; v != group; v = (View)v.Parent!)
+			{
+				(x, y) = (x + v.GetX(), y + v.GetY());
+			}
+
+			return (x, y);
+		}
+
 		static (float X, float Y) Aim(View view)
 		{
 			var points = from fy in new[] { 0.5f, 0.1f, 0.9f } from fx in new[] { 0.5f, 0.1f, 0.3f, 0.7f, 0.9f } select (X: fx * view.Width, Y: fy * view.Height);
@@ -413,7 +458,7 @@ namespace Music.Device
 			&& c.GetX() <= x && x < c.GetX() + c.Width && c.GetY() <= y && y < c.GetY() + c.Height
 			&& (c.Clickable || c.LongClickable || Covered(c, x - c.GetX(), y - c.GetY())));
 
-		/// <summary>"type name text": the text into an EditText, or as the query of a SearchView (a toolbar one is expanded first).</summary>
+		/// <summary>"type name text": the text into an EditText (a text input layout's own), or as the query of a SearchView (a toolbar one is expanded first).</summary>
 		static string? TypeText(string argument)
 		{
 			var (name, text) = Split(argument);
@@ -423,7 +468,7 @@ namespace Music.Device
 				return Query(item, text, false);
 			}
 
-			switch (target)
+			switch (target is TextInputLayout { EditText: { } field } ? field : target)
 			{
 				case SearchView search:
 					Phone.Do(() => search.SetQuery(text, false));

@@ -15,6 +15,12 @@ public sealed class AppFixture : IAsyncLifetime
 {
     public static readonly string Root = Directory.CreateTempSubdirectory("music-tests").FullName;
 
+    /// <summary>
+    /// Isolated storage takes its root once per process: keep it in Root even when a test stores data before the app boots.
+    /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void KeepStorageInRoot() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "files"));
+
     public DeviceConsole Phone { get; private set; } = null!;
 
     public WebApplication Backend { get; private set; } = null!;
@@ -65,10 +71,10 @@ public sealed class AppFixture : IAsyncLifetime
     /// <summary>Runs a command and returns the screen after it.</summary>
     public string Do(string command) => this.Phone.Execute(command);
 
-    /// <summary>Goes back until the main screen is on top, then taps the tab.</summary>
+    /// <summary>Goes back until the main screen is on top with no dialog or menu (back leaves toasts and snackbars), then taps the tab.</summary>
     public string Home(string tab)
     {
-        while (Android.StandIn.Device.Activities.Count > 1 || Android.StandIn.Device.Overlays.Count > 0)
+        while (Android.StandIn.Device.Activities.Count > 1 || Android.StandIn.Device.Overlays.Any(o => o is not (Android.Widget.Toast or Google.Android.Material.Snackbar.Snackbar)))
         {
             this.Phone.Execute("back");
         }

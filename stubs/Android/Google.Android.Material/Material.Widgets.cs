@@ -160,8 +160,30 @@ namespace Google.Android.Material.TextField
 
 		public EditText? EditText => this.Children.OfType<EditText>().FirstOrDefault();
 		public string? Hint { get; set; }
-		public string? Error { get; set; }
-		public bool ErrorEnabled { get; set; }
+
+		/// <summary>Shown as a line under the field; null hides it.</summary>
+		public string? Error
+		{
+			get => this.ErrorEnabled ? this.error?.Text : null;
+			set
+			{
+				if (this.error == null)
+				{
+					this.AddView(this.error = new TextView(this.Context));
+				}
+
+				this.error.Text = value;
+				this.ErrorEnabled = value != null;
+			}
+		}
+
+		public bool ErrorEnabled
+		{
+			get => this.error?.Visibility == ViewStates.Visible;
+			set => this.error?.Visibility = value ? ViewStates.Visible : ViewStates.Gone;
+		}
+
+		TextView? error;
 	}
 
 	public class TextInputEditText : EditText
