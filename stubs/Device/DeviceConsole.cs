@@ -10,6 +10,7 @@ using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.BottomSheet;
 using Google.Android.Material.Snackbar;
 using Google.Android.Material.Tabs;
+using Google.Android.Material.TextField;
 using ActionMode = AndroidX.AppCompat.View.ActionMode;
 using Phone = Android.StandIn.Device;
 using Resources = Android.Content.Res.Resources;
@@ -457,7 +458,7 @@ namespace Music.Device
 			&& c.GetX() <= x && x < c.GetX() + c.Width && c.GetY() <= y && y < c.GetY() + c.Height
 			&& (c.Clickable || c.LongClickable || Covered(c, x - c.GetX(), y - c.GetY())));
 
-		/// <summary>"type name text": the text into an EditText, or as the query of a SearchView (a toolbar one is expanded first).</summary>
+		/// <summary>"type name text": the text into an EditText (a text input layout's own), or as the query of a SearchView (a toolbar one is expanded first).</summary>
 		static string? TypeText(string argument)
 		{
 			var (name, text) = Split(argument);

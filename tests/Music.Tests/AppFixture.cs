@@ -15,6 +15,12 @@ public sealed class AppFixture : IAsyncLifetime
 {
     public static readonly string Root = Directory.CreateTempSubdirectory("music-tests").FullName;
 
+    /// <summary>
+    /// Isolated storage takes its root once per process: keep it in Root even when a test stores data before the app boots.
+    /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void KeepStorageInRoot() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "files"));
+
     public DeviceConsole Phone { get; private set; } = null!;
 
     public WebApplication Backend { get; private set; } = null!;
