@@ -7,6 +7,8 @@ namespace Music.Tests;
 [Collection(nameof(AppCollection))]
 public class AccountTests(AppFixture app)
 {
+    private readonly AppFixture app = app.Baseline();
+
     private static string Store => Path.Combine(AppFixture.Root, "store");
 
     /// <summary>The fixture's Home, once no toast or snackbar is left (Back would close the screens under one).</summary>
@@ -127,7 +129,7 @@ public class AccountTests(AppFixture app)
         {
             Phone.Run(() => data.Playlists.Remove(playlist));
             SignOut("button_sign_in_dropbox", "Sign in with Dropbox");
-            File.Delete(Path.Combine(Store, "blobs", "storage", "sync", "dropbox-dbidsam.gz"));
+            File.Delete(Path.Combine(Store, "blobs", "sync", "dropbox-dbidsam.gz"));
         }
     }
 
@@ -158,29 +160,43 @@ public class AccountTests(AppFixture app)
         Settings();
         app.Do("tap only_download_using_wifi_switch");
         app.Do("back");
-        Assert.True(AppSettingsData.Store.Instance.OnlyDownloadSongsOverWiFi);
-        Assert.Contains("#only_download_using_wifi_switch SwitchCompat \"Download only on Wi-Fi\" [checked]", Settings());
-        app.Do("tap only_download_using_wifi_switch");
-        app.Do("back");
-        Assert.False(AppSettingsData.Store.Instance.OnlyDownloadSongsOverWiFi);
+        try
+        {
+            Assert.True(AppSettingsData.Store.Instance.OnlyDownloadSongsOverWiFi);
+            Assert.Contains("#only_download_using_wifi_switch SwitchCompat \"Download only on Wi-Fi\" [checked]", Settings());
+            app.Do("tap only_download_using_wifi_switch");
+            app.Do("back");
+            Assert.False(AppSettingsData.Store.Instance.OnlyDownloadSongsOverWiFi);
+        }
+        finally
+        {
+            AppSettingsData.Store.Instance.OnlyDownloadSongsOverWiFi = false;
+        }
     }
 
     [Fact]
     public void TwelveTapsOnTheVersionTurnSelfHostOnAndTheLogDialogTurnsItOff()
     {
         Settings();
-        for (var i = 1; i < 12; i++)
+        try
         {
-            Assert.DoesNotContain("Debug", app.Do("tap version_name"));
+            for (var i = 1; i < 12; i++)
+            {
+                Assert.DoesNotContain("Debug", app.Do("tap version_name"));
+            }
+
+            app.Do("tap version_name");
+            Assert.Equal(SelfhostMode.Debug | SelfhostMode.Root, AppSettingsData.Store.Instance.SelfhostMode);
+            Assert.Contains(") Debug, Root\"", Until("Debug, Root"));
+
+            app.Do("tap version_name");
+            app.Do("tap Disable");
+            Assert.Equal(SelfhostMode.Off, AppSettingsData.Store.Instance.SelfhostMode);
         }
-
-        app.Do("tap version_name");
-        Assert.Equal(SelfhostMode.Debug | SelfhostMode.Root, AppSettingsData.Store.Instance.SelfhostMode);
-        Assert.Contains(") Debug, Root\"", Until("Debug, Root"));
-
-        app.Do("tap version_name");
-        app.Do("tap Disable");
-        Assert.Equal(SelfhostMode.Off, AppSettingsData.Store.Instance.SelfhostMode);
+        finally
+        {
+            AppSettingsData.Store.Instance.SelfhostMode = SelfhostMode.Off;
+        }
     }
 
     [Fact]
@@ -188,12 +204,19 @@ public class AccountTests(AppFixture app)
     {
         var settings = AppSettingsData.Store.Instance;
         settings.MicrosoftAccount = new SignedInAccount { User = new MicrosoftUser { id = "alex" }, AccessToken = "at.old", RefreshToken = "rt.alex" };
-        Assert.Equal("at.alex", (await MicrosoftAuthManager.Instance.GetAccessToken(false)).Result);
+        try
+        {
+            Assert.Equal("at.alex", (await MicrosoftAuthManager.Instance.GetAccessToken(false)).Result);
 
-        settings.MicrosoftAccount.AccessToken = "at.nobody";
-        settings.MicrosoftAccount.AccessTokenExpirationTimeUtcTicks = DateTimeOffset.UtcNow.AddHours(1).UtcTicks;
-        await StorageProvider.RefreshCloudProgramatically();
-        Assert.Null(settings.MicrosoftAccount);
+            settings.MicrosoftAccount.AccessToken = "at.nobody";
+            settings.MicrosoftAccount.AccessTokenExpirationTimeUtcTicks = DateTimeOffset.UtcNow.AddHours(1).UtcTicks;
+            await StorageProvider.RefreshCloudProgramatically();
+            Assert.Null(settings.MicrosoftAccount);
+        }
+        finally
+        {
+            settings.MicrosoftAccount = null;
+        }
     }
 
     [Fact]

@@ -11,6 +11,8 @@ namespace Music.Tests;
 [Collection(nameof(AppCollection))]
 public class AdsTests(AppFixture app)
 {
+    readonly AppFixture app = app.Baseline();
+
     static AppSettingsData Settings => AppSettingsData.Store.Instance;
 
     static Task<AdResult> AskForInterstitial() => Phone.Invoke(() => new AndroidAdLauncher().ShowInterstitialAd());
@@ -31,29 +33,41 @@ public class AdsTests(AppFixture app)
     public async Task FullScreenAdIsAskedForOnlyAfterTheMinutesBetweenAds()
     {
         Settings.NextFullScreenAdShowTimeUtcTicks = 0;
-        Assert.Equal(AdResult.NothingShown | AdResult.MoreThanTimeLimitButNotLoaded, await AskForInterstitial());
+        try
+        {
+            Assert.Equal(AdResult.NothingShown | AdResult.MoreThanTimeLimitButNotLoaded, await AskForInterstitial());
 
-        await AdHelper.UpdateNextFullScreenAdShowTime_Save(Settings.AppConfig.MinutesBetweenFullScreenAd);
-        Assert.False(AdHelper.ShouldShowAd_Subscriber_PreRelease_QuotaExpiration(out var reason));
-        Assert.Equal("QuotaNotExpired", reason);
-        Assert.Equal(AdResult.NothingShown, await AskForInterstitial());
-
-        Settings.NextFullScreenAdShowTimeUtcTicks = 0;
+            await AdHelper.UpdateNextFullScreenAdShowTime_Save(Settings.AppConfig.MinutesBetweenFullScreenAd);
+            Assert.False(AdHelper.ShouldShowAd_Subscriber_PreRelease_QuotaExpiration(out var reason));
+            Assert.Equal("QuotaNotExpired", reason);
+            Assert.Equal(AdResult.NothingShown, await AskForInterstitial());
+        }
+        finally
+        {
+            Settings.NextFullScreenAdShowTimeUtcTicks = 0;
+        }
     }
 
     [Fact]
     public void SubscriberAndPreReleaseDeviceGetNoAds()
     {
         Settings.IsSubscribed = true;
-        Assert.False(AdHelper.ShouldShowAd_Subscriber_PreRelease_QuotaExpiration(out var reason));
-        Assert.Equal("Subscriber", reason);
-        Assert.False(AdHelper.CanShowBannerOrBannerNativeAd(isBanner: true, withConnectivityCheck: false));
-        Settings.IsSubscribed = false;
+        try
+        {
+            Assert.False(AdHelper.ShouldShowAd_Subscriber_PreRelease_QuotaExpiration(out var reason));
+            Assert.Equal("Subscriber", reason);
+            Assert.False(AdHelper.CanShowBannerOrBannerNativeAd(isBanner: true, withConnectivityCheck: false));
+            Settings.IsSubscribed = false;
 
-        Android.Provider.Settings.Values["firebase.test.lab"] = "true";
-        Assert.False(AdHelper.ShouldShowAd_Subscriber_PreRelease_QuotaExpiration(out reason));
-        Assert.Equal("PreRelease", reason);
-        Android.Provider.Settings.Values.Remove("firebase.test.lab");
+            Android.Provider.Settings.Values["firebase.test.lab"] = "true";
+            Assert.False(AdHelper.ShouldShowAd_Subscriber_PreRelease_QuotaExpiration(out reason));
+            Assert.Equal("PreRelease", reason);
+        }
+        finally
+        {
+            Settings.IsSubscribed = false;
+            Android.Provider.Settings.Values.Remove("firebase.test.lab");
+        }
     }
 
     [Fact]

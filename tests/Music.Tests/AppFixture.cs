@@ -2,6 +2,7 @@ using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using Music.Device;
 using Xunit;
+using Handset = Android.StandIn.Device;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -14,6 +15,10 @@ namespace Music.Tests;
 public sealed class AppFixture : IAsyncLifetime
 {
     public static readonly string Root = Directory.CreateTempSubdirectory("music-tests").FullName;
+
+    /// <summary>Isolated storage keeps the folder of its first use: in this run's folder, even if a test stores before the boot.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void KeepStorageInRoot() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "storage"));
 
     public DeviceConsole Phone { get; private set; } = null!;
 
@@ -65,15 +70,50 @@ public sealed class AppFixture : IAsyncLifetime
     /// <summary>Runs a command and returns the screen after it.</summary>
     public string Do(string command) => this.Phone.Execute(command);
 
+    // Every app test starts from Baseline(): a test class taking the fixture as `(AppFixture app)` declares `readonly AppFixture app = app.Baseline();`.
+
+    /// <summary>
+    /// Brings the app to where each test starts, whatever the last one left: the device network up and the app's view of it
+    /// checked again, nothing playing, snackbars swiped away (an undo bar's change is then kept), toasts gone, and the main screen on
+    /// top with no dialog over it.
+    /// </summary>
+    public AppFixture Baseline()
+    {
+        Environment.SetEnvironmentVariable("ANDROID_NETWORK", this.Network);
+        ConnectivityHelper.Instance.GetConnectivityState(forceRefresh: true).Wait();
+        var nowPlaying = NowPlayingData.Store.Instance;
+        if (Handset.Invoke(() => nowPlaying.IsPlayingState))
+        {
+            Handset.Invoke(() => nowPlaying.Pause(false, false, "test")).Wait();
+            Handset.WaitUntil(() => !nowPlaying.IsPlayingState);
+        }
+
+        Handset.Run(() => Handset.Overlays.OfType<Google.Android.Material.Snackbar.Snackbar>().ToList().ForEach(s => s.Dismiss()));
+        Handset.WaitUntil(() => !Handset.Overlays.Any(o => o is Android.Widget.Toast or Google.Android.Material.Snackbar.Snackbar), 5000);
+        if (Handset.Activities.Count == 0)
+        {
+            Handset.StartActivity(new Android.Content.Intent(Handset.Application, typeof(Music.Droid.SplashActivity)));
+            Handset.Idle();
+        }
+
+        this.Back();
+        return this;
+    }
+
     /// <summary>Goes back until the main screen is on top, then taps the tab; toasts and snackbars leave by themselves.</summary>
     public string Home(string tab)
     {
-        while (Android.StandIn.Device.Activities.Count > 1 || Android.StandIn.Device.Overlays.Any(o => o is not (Android.Widget.Toast or Google.Android.Material.Snackbar.Snackbar)))
-        {
-            this.Phone.Execute("back");
-        }
+        this.Back();
+        return this.Do($"tap {tab}");
+    }
 
-        return this.Phone.Execute($"tap {tab}");
+    /// <summary>Presses back until the main screen is on top with no dialog over it (toasts and snackbars may stay).</summary>
+    void Back()
+    {
+        for (var i = 0; i < 10 && (Handset.Activities.Count > 1 || Handset.Overlays.Any(o => o is not (Android.Widget.Toast or Google.Android.Material.Snackbar.Snackbar))); i++)
+        {
+            this.Do("back");
+        }
     }
 }
 

@@ -4,8 +4,21 @@ using Xunit;
 namespace Music.Tests;
 
 [Collection(nameof(AppCollection))]
-public class ChartTests(AppFixture app)
+public class ChartTests(AppFixture app) : IDisposable
 {
+    private readonly AppFixture app = app.Baseline();
+
+    /// <summary>Unfollows the playlists the tests follow, where a failed test left them followed.</summary>
+    public void Dispose()
+    {
+        Unfollow(CloudPlaylistData.Store.Instance);
+        Unfollow(SoundCloudPlaylistData.Store.Instance);
+        Unfollow(YouTubePlaylistData.Store.Instance);
+    }
+
+    private static void Unfollow<T>(SubscribableData<T> data) where T : ISubscribableItem => Android.StandIn.Device.Run(() =>
+        Array.ForEach(data.FeedItems.Values.Where(k => k.Subscribed && (k.Name.StartsWith("Road Trip") || k.Name.StartsWith("Morning Mix"))).ToArray(), k => data.ToggleSubscribe_SaveSync(k, false)));
+
     private static int Count(string screen, string name) => Regex.Matches(screen, $"TextView \"{Regex.Escape(name)}\"").Count;
 
     private static int Row(string screen, string name) => screen.IndexOf($"\"{name}\"", StringComparison.Ordinal);
@@ -157,7 +170,7 @@ public class ChartTests(AppFixture app)
     public void AFollowedPlaylistAndAChosenChartAreKeptAfterARestart()
     {
         var data = Directory.CreateTempSubdirectory("music-restart").FullName;
-        app.RunDeviceProcess(data, "wait 2000", "back", "tap Downloadable music", "wait 1000", "tap main_chart_refine_text", "tap Jazz 1", "back",
+        app.RunDeviceProcess(data, "wait 5000", "tap Later", "tap Downloadable music", "wait 1000", "tap main_chart_refine_text", "tap Jazz 1", "back",
             "tap action_search", "submit Road", "tap button_toggle_playlists", "wait 1000", "tap Road Trip", "wait 1000", "tap button_header", "wait 2000");
 
         var restarted = app.RunDeviceProcess(data, "tap My music", "tap Hot music", "tap Downloadable music", "wait 1000").Split("> tap Hot music");

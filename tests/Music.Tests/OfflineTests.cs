@@ -9,6 +9,8 @@ namespace Music.Tests;
 [Collection(nameof(AppCollection))]
 public class OfflineTests(AppFixture app)
 {
+    readonly AppFixture app = app.Baseline();
+
     static readonly string MusicDir = Directory.CreateDirectory(Path.Combine(AppFixture.Root, "music")).FullName;
 
     static OrdinalIgnoreCaseDictionary<string> Downloaded => DownloadData.Store.Instance.DownloadedItems;
@@ -73,6 +75,7 @@ public class OfflineTests(AppFixture app)
         {
             nowPlaying.PlaybackStatusChanged -= record;
             Environment.SetEnvironmentVariable("ANDROID_NETWORK", network);
+            ConnectivityHelper.Instance.GetConnectivityState(forceRefresh: true).Wait();
         }
 
         SearchOffline("copper");

@@ -16,6 +16,8 @@ namespace Music.Tests;
 [Collection(nameof(AppCollection))]
 public class PlaybackTests(AppFixture app) : IAsyncLifetime
 {
+    private readonly AppFixture app = app.Baseline();
+
     private readonly NowPlayingData data = NowPlayingData.Store.Instance;
 
     public Task InitializeAsync()
@@ -251,15 +253,17 @@ public class PlaybackTests(AppFixture app) : IAsyncLifetime
         return app.Do($"tap {how}");
     }
 
-    /// <summary>Empties the queue as the user would, and waits for the undo bar to go.</summary>
+    /// <summary>Empties the queue as the user would, swipes the undo bar away once it shows, and waits for the rest to go.</summary>
     private async Task Clear()
     {
         var songs = Phone.Invoke(() => this.data.PlayQueue.Cast<NowPlayingSongItem>().ToArray());
         if (songs.Length > 0)
         {
             await Phone.Invoke(() => this.data.Remove_Save_Undo_Notify(songs));
+            Phone.WaitUntil(() => Phone.Overlays.Any(o => o is Google.Android.Material.Snackbar.Snackbar), 3000);
         }
 
+        Phone.Run(() => Phone.Overlays.OfType<Google.Android.Material.Snackbar.Snackbar>().ToList().ForEach(s => s.Dismiss()));
         Phone.WaitUntil(() => Phone.Overlays.Count == 0, 5000);
     }
 }

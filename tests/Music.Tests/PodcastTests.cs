@@ -3,10 +3,27 @@ using Xunit;
 namespace Music.Tests;
 
 [Collection(nameof(AppCollection))]
-public class PodcastTests(AppFixture app)
+public class PodcastTests(AppFixture app) : IAsyncLifetime
 {
+    private readonly AppFixture app = app.Baseline();
+
     private const string GardenFeed = "https://feeds.example/garden-hours.xml";
     private const string TechFeed = "https://feeds.example/tech-talk-weekly.xml";
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    /// <summary>Leaves both podcasts unfollowed with no episode downloaded, where a failed test did not.</summary>
+    public async Task DisposeAsync()
+    {
+        var data = PodcastData.Store.Instance;
+        foreach (var feed in new[] { TechFeed, GardenFeed }.Where(data.IsSubscribe))
+        {
+            await Android.StandIn.Device.Invoke(() => data.ToggleSubscribe_SaveSync(feed, false));
+        }
+
+        await Android.StandIn.Device.Invoke(() => DownloadManager.Instance.DeleteIfDownloaded_Notify(
+            DownloadData.Store.Instance.DownloadedItems.Keys.Where(k => k.StartsWith(TechFeed) || k.StartsWith(GardenFeed)).ToArray()));
+    }
 
     private static string Plain(string screen) => screen.Replace("\u2068", "").Replace("\u2069", "");
 

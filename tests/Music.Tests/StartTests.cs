@@ -5,6 +5,8 @@ namespace Music.Tests;
 [Collection(nameof(AppCollection))]
 public class StartTests(AppFixture app)
 {
+    private readonly AppFixture app = app.Baseline();
+
     [Fact]
     public void BootShowsTheFourTabsInfoOpensSettingsAndEachTabOpensItsList()
     {
