@@ -7,6 +7,8 @@ namespace Music.Tests;
 [Collection(nameof(AppCollection))]
 public class LibraryTests(AppFixture app)
 {
+    private readonly AppFixture app = app.Baseline();
+
     [Fact]
     public void AddedSongShowsUnderMyLibrarySongsArtistsAlbumsAndTheRefineFilter()
     {

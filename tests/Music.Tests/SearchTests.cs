@@ -18,7 +18,7 @@ public class SearchTests : IDisposable
 
     public SearchTests(AppFixture app)
     {
-        this.app = app;
+        this.app = app.Baseline();
         this.saved = (settings.SearchCount, settings.UserYouTubeKey, settings.IsUserYouTubeKeyValid, settings.UserYouTubeKeyAttemptCount);
     }
 
