@@ -74,13 +74,16 @@ public sealed class AppFixture : IAsyncLifetime
 
     /// <summary>
     /// Brings the app to where each test starts, whatever the last one left: the device network up and the app's view of it
-    /// checked again, nothing playing, snackbars swiped away (an undo bar's change is then kept), toasts gone, and the main screen on
+    /// checked again, the search count away from the key prompt, nothing playing, snackbars swiped away (an undo bar's change is then kept), toasts gone, and the main screen on
     /// top with no dialog over it.
     /// </summary>
     public AppFixture Baseline()
     {
         Environment.SetEnvironmentVariable("ANDROID_NETWORK", this.Network);
         ConnectivityHelper.Instance.GetConnectivityState(forceRefresh: true).Wait();
+
+        // The YouTube key prompt comes up on every eleventh search; a test that searches starts its count again.
+        AppSettingsData.Store.Instance.SearchCount = 1;
         var nowPlaying = NowPlayingData.Store.Instance;
         if (Handset.Invoke(() => nowPlaying.IsPlayingState))
         {

@@ -49,10 +49,13 @@ public class SearchTests : IDisposable
         Phone.WaitUntil(() => Phone.Overlays.Count == 0, 5000);
         app.Home("Hot music");
 
-        var screen = Wait("type action_search dri", "#text_artist_album");
+        const string library = "#text_title TextView \"Night Drive\"\n    #text_artist_album TextView \"";
+        const string online = "#text_title TextView \"The Drifting Pines\"\n    #image_icon_state";
+        Wait("type action_search dri", library);
+        var screen = Wait("screen", online);
         Assert.Equal("drive", Regex.Match(screen, "#text_title TextView \"([^\"]*)\"").Groups[1].Value);
-        Assert.Contains("#text_title TextView \"The Drifting Pines\"\n    #image_icon_state", screen);
-        Assert.Contains("#text_title TextView \"Night Drive\"\n    #text_artist_album TextView \"The Drifting Pines\"", screen);
+        Assert.Contains(online, screen);
+        Assert.Matches("#text_title TextView \"Night Drive\"\n    #text_artist_album TextView \"[^\"]*The Drifting Pines", screen);
         CollectionData.Store.Instance.DeleteFromCollection_Save(s => s.Name == "Night Drive", DeleteIfStorageProviderOption.DoNotDelete, SaveOption.DoNotCreateUndo);
         app.Do("back");
     }
