@@ -148,9 +148,16 @@ namespace Android.StandIn
 		/// <summary>Runs the function on the main thread and returns its result.</summary>
 		public static T Invoke<T>(Func<T> func) => Main.Invoke(func);
 
+		static int networkRequests;
+
+		/// <summary>Counts a request on the device network (AndroidMessageHandler) until it is answered: the device is not idle meanwhile.</summary>
+		public static void NetworkRequestStarted() => Interlocked.Increment(ref networkRequests);
+
+		public static void NetworkRequestEnded() => Interlocked.Decrement(ref networkRequests);
+
 		/// <summary>
-		/// Waits until the main thread has no message due and stays so for <paramref name="quietMillis"/>
-		/// (work on other threads may post back meanwhile), or until the timeout; returns whether it got idle.
+		/// Waits until the main thread has no message due and no device-network request is unanswered, and stays so for
+		/// <paramref name="quietMillis"/> (work on other threads may post back meanwhile), or until the timeout; returns whether it got idle.
 		/// </summary>
 		public static bool Idle(int timeoutMillis = 10000, int quietMillis = 50)
 		{
@@ -158,7 +165,7 @@ namespace Android.StandIn
 			var quietSince = -1L;
 			while (watch.ElapsedMilliseconds < timeoutMillis)
 			{
-				if (Main.NextDueIn() == 0)
+				if (Main.NextDueIn() == 0 || Volatile.Read(ref networkRequests) > 0)
 				{
 					quietSince = -1;
 				}

@@ -19,6 +19,19 @@ public class AndroidMessageHandler : HttpMessageHandler
             throw new HttpRequestException("The device is offline.");
         }
 
+        global::Android.StandIn.Device.NetworkRequestStarted();
+        try
+        {
+            return await this.Forward(network, request, cancellationToken).ConfigureAwait(false);
+        }
+        finally
+        {
+            global::Android.StandIn.Device.NetworkRequestEnded();
+        }
+    }
+
+    private async Task<HttpResponseMessage> Forward(string network, HttpRequestMessage request, CancellationToken cancellationToken)
+    {
         var uri = request.RequestUri!;
         var method = request.Method;
         var content = request.Content;
