@@ -11,30 +11,12 @@ namespace Music
     /// ".cloudplaylist.xml" cache of the playlist blob.
     /// </summary>
     [ShortName(ShortNameAttribute.CloudPlaylistItemShortName)]
-    public class CollectionCloudPlaylistItem : PlaylistItem, ISubscribableItem, IFeedable, IRecentlyPlayedItem
+    public class CollectionCloudPlaylistItem : CollectionFeedPlaylistItemBase, ISubscribableItem, IFeedable, IRecentlyPlayedItem
     {
         #region Properties
         public const string CacheFileExtension = ".cloudplaylist.xml";
 
         public CloudPlaylist CloudPlaylist { get; set; }
-        public long LastReloadUtcTicks { get; set; }
-
-        private bool subscribed;
-        public bool Subscribed
-        {
-            get
-            {
-                return subscribed;
-            }
-            set
-            {
-                if (value != subscribed)
-                {
-                    subscribed = value;
-                    NotifyPropertyChanged(nameof(Subscribed));
-                }
-            }
-        }
 
         [XmlIgnore]
         public FeedType FeedType => FeedType.CloudPlaylist;
@@ -43,13 +25,7 @@ namespace Music
         /// The blob name serves as the feed URL, the playlist id and the cache file name seed.
         /// </summary>
         [XmlIgnore]
-        public string FeedUrl => CloudPlaylist.BlobName;
-
-        [XmlIgnore]
-        public override string PlaylistId => FeedUrl;
-
-        [XmlIgnore]
-        public SortedSetObservableCollection<PlaylistSongItem> SongsView { get; } = new SortedSetObservableCollection<PlaylistSongItem>();
+        public override string FeedUrl => CloudPlaylist.BlobName;
 
         /// <summary>
         /// The two parts of SongsView, shown on separate pages.
@@ -59,21 +35,6 @@ namespace Music
 
         [XmlIgnore]
         public SortedSetObservableCollection<PlaylistSongItem> OnlineMusicSongsView { get; } = new SortedSetObservableCollection<PlaylistSongItem>();
-
-        [XmlIgnore]
-        public override SortedSetObservableCollection<PlaylistSongItem> Songs
-        {
-            get
-            {
-                return SongsView;
-            }
-
-            // Assignments are dropped so SongsView stays the single instance that bindings
-            // observe.
-            set
-            {
-            }
-        }
 
         [XmlIgnore]
         public override string SongExample => CommonUtilities.GetOrDefault(CloudPlaylist.SongExample, base.SongExample);
@@ -86,41 +47,12 @@ namespace Music
 
         [XmlIgnore]
         public override int DisplaySongCount => Songs.Count > 0 ? Songs.Count : CloudPlaylist.SongCount;
-
-        // When reload from source, this is a task that can be awaited.
-        // We use this to avoid both playing and reloading at the same time
-        TaskCompletionSource<object> loading;
-        [XmlIgnore]
-        public TaskCompletionSource<object> Loading
-        {
-            get
-            {
-                return loading;
-            }
-            set
-            {
-                if (value != loading)
-                {
-                    loading = value;
-                    NotifyPropertyChanged(nameof(Loading));
-                }
-            }
-        }
         #endregion
 
         #region ISubscribable
 
         [XmlIgnore]
         public string CacheFileName => CommonUtilities.GetDigitLowerLetterHyphen(FeedUrl) + CacheFileExtension;
-
-        [XmlIgnore]
-        public bool IsSongCollectionEmpty => Songs.Count == 0;
-
-        [XmlIgnore]
-        public TimeSpan DurationBetweenShortUpdate => Constants.DurationBetweenCloudPlaylistUpdate;
-
-        [XmlIgnore]
-        public TimeSpan DurationBetweenLongUpdate => Constants.DurationBetweenCloudPlaylistUpdate;
 
         #region Constructor
 

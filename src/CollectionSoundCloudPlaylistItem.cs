@@ -13,30 +13,12 @@ namespace Music
     /// cache of the playlist detail.
     /// </summary>
     [ShortName(ShortNameAttribute.SoundCloudPlaylistItemShortName)]
-    public class CollectionSoundCloudPlaylistItem : PlaylistItem, ISubscribableItem, IFeedable, IRecentlyPlayedItem
+    public class CollectionSoundCloudPlaylistItem : CollectionFeedPlaylistItemBase, ISubscribableItem, IFeedable, IRecentlyPlayedItem
     {
         #region Properties
         public const string CacheFileExtension = ".soundcloudplaylist.xml";
 
         public SoundCloudPlaylist SoundCloudPlaylist { get; set; }
-        public long LastReloadUtcTicks { get; set; }
-
-        private bool subscribed;
-        public bool Subscribed
-        {
-            get
-            {
-                return subscribed;
-            }
-            set
-            {
-                if (value != subscribed)
-                {
-                    subscribed = value;
-                    NotifyPropertyChanged(nameof(Subscribed));
-                }
-            }
-        }
 
         [XmlIgnore]
         public FeedType FeedType => FeedType.SoundCloudPlaylist;
@@ -45,28 +27,7 @@ namespace Music
         /// The numeric playlist id, formatted invariantly, serves as the feed URL and playlist id.
         /// </summary>
         [XmlIgnore]
-        public string FeedUrl => SoundCloudPlaylist.id.ToString(CultureInfo.InvariantCulture);
-
-        [XmlIgnore]
-        public override string PlaylistId => FeedUrl;
-
-        [XmlIgnore]
-        public SortedSetObservableCollection<PlaylistSongItem> SongsView { get; } = new SortedSetObservableCollection<PlaylistSongItem>();
-
-        [XmlIgnore]
-        public override SortedSetObservableCollection<PlaylistSongItem> Songs
-        {
-            get
-            {
-                return SongsView;
-            }
-
-            // Assignments are dropped so SongsView stays the single instance that bindings
-            // observe.
-            set
-            {
-            }
-        }
+        public override string FeedUrl => SoundCloudPlaylist.id.ToString(CultureInfo.InvariantCulture);
 
         [XmlIgnore]
         public override string SongExample => DisplaySongCount > 0 ? base.SongExample : AppSettingsData.SoundCloudTitle;
@@ -91,41 +52,12 @@ namespace Music
 
         [XmlIgnore]
         public override int DisplaySongCount => Songs.Count > 0 ? Songs.Count : SoundCloudPlaylist.track_count;
-
-        // When reload from source, this is a task that can be awaited.
-        // We use this to avoid both playing and reloading at the same time
-        TaskCompletionSource<object> loading;
-        [XmlIgnore]
-        public TaskCompletionSource<object> Loading
-        {
-            get
-            {
-                return loading;
-            }
-            set
-            {
-                if (value != loading)
-                {
-                    loading = value;
-                    NotifyPropertyChanged(nameof(Loading));
-                }
-            }
-        }
         #endregion
 
         #region ISubscribable
 
         [XmlIgnore]
         public string CacheFileName => CommonUtilities.GetDigitLowerLetterHyphen(FeedUrl) + CacheFileExtension;
-
-        [XmlIgnore]
-        public bool IsSongCollectionEmpty => Songs.Count == 0;
-
-        [XmlIgnore]
-        public TimeSpan DurationBetweenShortUpdate => Constants.DurationBetweenCloudPlaylistUpdate;
-
-        [XmlIgnore]
-        public TimeSpan DurationBetweenLongUpdate => Constants.DurationBetweenCloudPlaylistUpdate;
 
         #region Constructor
 
