@@ -165,12 +165,9 @@ namespace Music
                 isModified = true;
                 var youTubeSongs = (result.YouTubeSongs ?? []).Select(k => PlaylistSongItem.Create(DiscoveredSongItem.Create(k, SongCreatedBy.CloudPlaylist), this)).ToArray();
                 var onlineMusicSongs = (result.SoundCloudSongs ?? []).Select(k => PlaylistSongItem.Create(DiscoveredSongItem.Create(k, SongCreatedBy.CloudPlaylist), this)).ToArray();
-                SongsView.Clear();
-                YouTubeSongsView.Clear();
-                OnlineMusicSongsView.Clear();
-                SongsView.AddRangeInOrder(youTubeSongs.Concat(onlineMusicSongs), freezeCache: true);
-                YouTubeSongsView.AddRangeInOrder(youTubeSongs, freezeCache: true);
-                OnlineMusicSongsView.AddRangeInOrder(onlineMusicSongs, freezeCache: true);
+                SongsView.AddRangeInOrder(youTubeSongs.Concat(onlineMusicSongs), freezeCache: true, remove: _ => true);
+                YouTubeSongsView.AddRangeInOrder(youTubeSongs, freezeCache: true, remove: _ => true);
+                OnlineMusicSongsView.AddRangeInOrder(onlineMusicSongs, freezeCache: true, remove: _ => true);
             }
 
             CloudPlaylist = result;

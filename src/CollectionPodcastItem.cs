@@ -237,8 +237,7 @@ namespace Music
             if (populateSongs || !IsSongCollectionEmpty)
             {
                 isModified = true;
-                Songs.Clear();
-                Songs.AddRangeInOrder(items.Where(k => !string.IsNullOrEmpty(k.enclosure?.url)).Select(k => CollectionPodcastSongItem.Create(k, this)), freezeCache: true);
+                Songs.AddRangeInOrder(items.Where(k => !string.IsNullOrEmpty(k.enclosure?.url)).Select(k => CollectionPodcastSongItem.Create(k, this)), freezeCache: true, remove: _ => true);
             }
 
             CommitInvalidateProperty();

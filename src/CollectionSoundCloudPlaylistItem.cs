@@ -181,10 +181,10 @@ namespace Music
             if (populateSongs)
             {
                 isModified = true;
-                SongsView.Clear();
                 SongsView.AddRangeInOrder(
                     (result.tracks ?? []).Select(k => PlaylistSongItem.Create(DiscoveredSongItem.Create(k, SongCreatedBy.SoundCloudPlaylist), this)),
-                    freezeCache: true);
+                    freezeCache: true,
+                    remove: _ => true);
             }
 
             SoundCloudPlaylist = result;

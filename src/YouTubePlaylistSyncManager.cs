@@ -49,7 +49,7 @@ public class YouTubePlaylistSyncManager
             if (!string.IsNullOrEmpty(pageToken))
                 url += "&pageToken=" + Uri.EscapeDataString(pageToken);
 
-            var result = await HttpHelper.HttpGet(url, nameof(YouTubePlaylistSyncManager), uriToLog: MyPlaylistsEndpoint.Split('?')[0]);
+            var result = await HttpHelper.HttpGet(url, nameof(YouTubePlaylistSyncManager));
             if (result.Code != ResultCode.Success)
             {
                 await GoogleAuthManager.Instance.InvalidateIfUnauthorized_401_WithConnectivity_NonUI_Save(result.Code, nameof(SyncFromUser));

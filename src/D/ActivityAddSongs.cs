@@ -42,7 +42,7 @@ namespace Music.D
       {
          base.OnCreate(savedInstanceState);
          Title = AppResource.String.title_add_songs;
-         var playlistItem = PlaylistItem.GetOrEmpty(Intent!.GetStringExtra("Name"), (PlaylistType)Intent.GetIntExtra("Type", 0), null).playlistItem;
+         var playlistItem = ActivityPlaylistDetail.GetPlaylistItem(Intent!);
          var fragment = SupportFragmentManager.GetOrCreate(Resource.Id.fragment_container, AddSongsFragment.NewInstance);
          fragment.Completed += async (s, songs) =>
          {

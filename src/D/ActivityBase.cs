@@ -37,7 +37,6 @@ public abstract class ActivityBase : ProjectableActivity
     private static TaskCompletionSource<bool?> permissionTcs;
     private static TaskCompletionSource<object> activityResultTcs;
 
-    private bool running;
     private NowPlayingSheetBehavior sheetBehavior;
     private NowPlayingDragLayout dragLayout;
     private ViewGroup youTubeBigHolder;
@@ -79,7 +78,7 @@ public abstract class ActivityBase : ProjectableActivity
     {
         activityBase = App.Instance.CurrentActivity as ActivityBase;
         if (activityBase != null && (check == null || check == activityBase) &&
-            (overriddenActivityStateChecks == OverriddenActivityStateChecks.IsCurrent || activityBase.running))
+            (overriddenActivityStateChecks == OverriddenActivityStateChecks.IsCurrent || activityBase.IsRunning))
         {
             return true;
         }
@@ -258,8 +257,6 @@ public abstract class ActivityBase : ProjectableActivity
 
     protected override void OnEnterRunning()
     {
-        running = true;
-
         if (IsPeekVisible)
         {
             SupportFragmentManager.GetOrCreate(Resource.Id.nowPlayingQueueFrameLayout, NowPlayingFragment.NewInstance);
@@ -277,8 +274,6 @@ public abstract class ActivityBase : ProjectableActivity
 
     protected override void OnExitRunning()
     {
-        running = false;
-
         var data = NowPlayingData.Store.Instance;
         data.PlayQueueChanged -= NowPlayingData_PlayQueueChanged;
         data.CurrentTrackChanged -= NowPlayingData_CurrentTrackChanged;

@@ -21,6 +21,11 @@ public abstract class ProjectableActivity : AppCompatActivity
 
     public event EventHandler NowPlayingViewStateChanged;
 
+    /// <summary>
+    /// True between OnEnterRunning and OnExitRunning.
+    /// </summary>
+    protected bool IsRunning => runningRegistered;
+
     protected abstract void OnEnterRunning();
 
     protected abstract void OnExitRunning();

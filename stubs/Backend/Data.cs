@@ -54,7 +54,9 @@ public class Data(string dir, string store)
 	public Accounts Accounts => this.Load<Accounts>("accounts.json");
 	public DateTime Modified => new[] { "catalog.json", "charts.json" }.Max(f => File.GetLastWriteTimeUtc(Path.Combine(dir, f)));
 
-	public static string Mime(string file) => new FileExtensionContentTypeProvider().TryGetContentType(file, out var m) ? m : "application/octet-stream";
+	static readonly FileExtensionContentTypeProvider ContentTypes = new();
+
+	public static string Mime(string file) => ContentTypes.TryGetContentType(file, out var m) ? m : "application/octet-stream";
 
 	T Load<T>(string file) => JsonSerializer.Deserialize<T>(File.ReadAllText(Path.Combine(dir, file)), ReadOptions)!;
 

@@ -104,8 +104,9 @@ public static class Program
 		app.MapGet("/www.googleapis.com/youtube/v3/playlistItems", (HttpContext c) =>
 		{
 			var id = Q(c, "playlistId");
-			var p = id.StartsWith("PL") ? d.Catalog.Playlist(id[2..]) : null;
-			return !Allowed(c) ? Error(400, "API key not valid") : p == null ? Error(404, "playlistNotFound") : J(Shapes.PlaylistItems(p, d.Catalog, Q(c, "pageToken"), Max(c, "maxResults", 5)));
+			var cat = d.Catalog;
+			var p = id.StartsWith("PL") ? cat.Playlist(id[2..]) : null;
+			return !Allowed(c) ? Error(400, "API key not valid") : p == null ? Error(404, "playlistNotFound") : J(Shapes.PlaylistItems(p, cat, Q(c, "pageToken"), Max(c, "maxResults", 5)));
 		});
 
 		// SoundCloud api-v2

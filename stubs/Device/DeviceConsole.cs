@@ -473,7 +473,7 @@ namespace Music.Device
 				return Query(item, text, false);
 			}
 
-			switch (target is Google.Android.Material.TextField.TextInputLayout { EditText: { } inner } ? inner : target)
+			switch (target)
 			{
 				case SearchView search:
 					Phone.Do(() => search.SetQuery(text, false));
