@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Music
 {
@@ -7,8 +8,11 @@ namespace Music
     /// </summary>
     public abstract class ChartSongItemBase : NotifyPropertyChangedBase, IEquatable<ChartSongItemBase>, IComparable<ChartSongItemBase>
     {
+        [XmlIgnore]
         public abstract string Name { get; set; }
+        [XmlIgnore]
         public abstract string Artist { get; set; }
+        [XmlIgnore]
         public abstract string CoverArtUri { get; set; }
 
         public abstract bool Equals(ChartSongItemBase other);

@@ -47,9 +47,10 @@ public class NowPlayingData
     public int CurrentIndex { get; set; } = -1;
 
     /// <summary>
-    /// The queue was loaded from a podcast, so previous and next seek within the episode.
+    /// The current track is a podcast episode, so previous and next seek within it.
     /// </summary>
-    public bool IsPodcast { get; set; }
+    [XmlIgnore]
+    public bool IsPodcast => CurrentTrack?.IsPodcast == true;
 
     [XmlIgnore]
     public IMediaQueue PlayQueue { get; private set; }
@@ -92,7 +93,11 @@ public class NowPlayingData
         }
     }
 
-    public bool IsCurrentTrack(IMediaFile file) => file != null && file == PlayQueue.Current;
+    /// <summary>
+    /// The track last made current: a drag that takes it out of the queue and puts it back moves
+    /// the queue's index meanwhile, and the moved item sets it back by this.
+    /// </summary>
+    public bool IsCurrentTrack(IMediaFile file) => file != null && file == lastCurrentTrack;
 
     /// <summary>
     /// Replaces the queue and plays from the start position; without one the songs are shuffled
@@ -108,7 +113,6 @@ public class NowPlayingData
         if (start >= items.Length)
             start = 0;
 
-        IsPodcast = recentlyPlayedItem_Podcast;
         PlayQueue.IsShuffled = startPlayingPositionOrNullToShuffle == null;
         PlayQueue.Clear();
         foreach (var item in items)
@@ -136,8 +140,6 @@ public class NowPlayingData
         var play = playFirst || (playIfNew && wasEmpty);
         if (play || wasEmpty)
             PlayQueue.SetIndexAsCurrent(position);
-        if (wasEmpty)
-            IsPodcast = songs.All(k => k.IsPodcast);
 
         var save = Save(true);
         PlayQueueChanged?.Invoke(this, play);
@@ -157,7 +159,9 @@ public class NowPlayingData
         if (PlayQueue.Index < 0)
             PlayQueue.SetIndexAsCurrent(0);
 
-        return Save(true);
+        var save = Save(true);
+        PlayQueueChanged?.Invoke(this, false);
+        return save;
     }
 
     /// <summary>

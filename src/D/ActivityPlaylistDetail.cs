@@ -36,13 +36,27 @@ namespace Music.D
         internal static PlaylistItem GetPlaylistItem(Intent intent) =>
             PlaylistItem.GetOrEmpty(intent.GetStringExtra(nameof(PlaylistItem.Name)), (PlaylistType)intent.GetIntExtra(nameof(PlaylistItem.Type), 0), intent.GetStringExtra(nameof(PlaylistItem.PlaylistId))).playlistItem;
 
+        private PlaylistItem playlistItem = null!;
+
+        /// <summary>
+        /// The toolbar shows the playlist's name, also after a rename.
+        /// </summary>
         protected override void OnCreate(Bundle? savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            var playlistItem = GetPlaylistItem(Intent!);
+            playlistItem = GetPlaylistItem(Intent!);
             Title = playlistItem.Name;
+            playlistItem.PropertyChanged += PlaylistItem_PropertyChanged;
             SupportFragmentManager.GetOrCreate(Resource.Id.fragment_container, () => PlaylistDetailFragment.NewInstance(playlistItem));
         }
+
+        protected override void OnDestroy()
+        {
+            playlistItem.PropertyChanged -= PlaylistItem_PropertyChanged;
+            base.OnDestroy();
+        }
+
+        private void PlaylistItem_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e) => Title = playlistItem.Name;
 
         protected override Type GetSearchLandingTab() => typeof(SearchYouTubeFragmentHolder);
     }

@@ -199,8 +199,11 @@ public class LibraryTests(AppFixture app)
             "drag button_drag_handle 1 to Paper Boats",
             "wait 2000");
 
-        var output = Plain(app.RunDeviceProcess(dataDir, "tap My music", "tap Kept list"));
+        var output = Plain(app.RunDeviceProcess(dataDir, "tap My music", "tap layout_my_library", "tap Artists", "back", "tap Kept list"));
         var detail = output[output.LastIndexOf("== ActivityPlaylistDetail \"Kept list\"")..];
+        var artists = output[output.LastIndexOf("> tap Artists")..output.LastIndexOf("> back")];
+        Assert.Contains("\"Mira Solace\"", artists);
+        Assert.Contains("\"Kilowatt Kids\"", artists);
         Assert.Equal(2, LibraryCount(output));
         Assert.Contains("#textview_song_count TextView \"2 songs\"", detail);
         AssertOrder(detail, "Paper Boats", "Morning Static");

@@ -132,6 +132,10 @@ public class PlaybackTests(AppFixture app) : IAsyncLifetime
         Assert.Equal(new[] { "Morning Static", "Morning Light" }, Queue(screen));
         Assert.Equal("Morning Light", this.data.CurrentTrack.Name);
         Assert.True(this.Playing());
+
+        app.Do("drag button_drag_handle 2 to button_drag_handle 1");
+        Assert.Equal("Morning Static", Title(app.Do("tap nowPlayingNext")));
+        Assert.True(this.Playing());
     }
 
     [Fact]
