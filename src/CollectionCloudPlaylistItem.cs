@@ -28,7 +28,8 @@ namespace Music
         public override string FeedUrl => CloudPlaylist.BlobName;
 
         /// <summary>
-        /// The two parts of SongsView, shown on separate pages.
+        /// The playlist's tracks as YouTube songs (also its SongsView) and as Online music songs,
+        /// shown on separate pages.
         /// </summary>
         [XmlIgnore]
         public SortedSetObservableCollection<PlaylistSongItem> YouTubeSongsView { get; } = new SortedSetObservableCollection<PlaylistSongItem>();
@@ -165,7 +166,7 @@ namespace Music
                 isModified = true;
                 var youTubeSongs = (result.YouTubeSongs ?? []).Select(k => PlaylistSongItem.Create(DiscoveredSongItem.Create(k, SongCreatedBy.CloudPlaylist), this)).ToArray();
                 var onlineMusicSongs = (result.SoundCloudSongs ?? []).Select(k => PlaylistSongItem.Create(DiscoveredSongItem.Create(k, SongCreatedBy.CloudPlaylist), this)).ToArray();
-                SongsView.AddRangeInOrder(youTubeSongs.Concat(onlineMusicSongs), freezeCache: true, remove: _ => true);
+                SongsView.AddRangeInOrder(youTubeSongs, freezeCache: true, remove: _ => true);
                 YouTubeSongsView.AddRangeInOrder(youTubeSongs, freezeCache: true, remove: _ => true);
                 OnlineMusicSongsView.AddRangeInOrder(onlineMusicSongs, freezeCache: true, remove: _ => true);
             }

@@ -74,7 +74,7 @@ public class ChartTests(AppFixture app) : IDisposable
         Assert.True(Row(detail, "Morning Light") < Row(detail, "Morning Static") && Row(detail, "Morning Static") < Row(detail, "Blue Hour"));
         Assert.Contains("\"Following\"", app.Do("tap button_header"));
 
-        Assert.Contains("\"Morning Mix\"", app.Home("My music"));
+        Assert.Matches("\"Morning Mix\"[^\\[]*\"\u20683\u2069 songs\"", app.Home("My music"));
         Assert.Contains("== ActivityCloudPlaylistDetail", app.Do("tap Morning Mix"));
         Assert.Contains("\"Follow\"", app.Do("tap button_header"));
         Assert.DoesNotContain("\"Morning Mix\"", app.Home("My music"));
@@ -170,7 +170,7 @@ public class ChartTests(AppFixture app) : IDisposable
     public void AFollowedPlaylistAndAChosenChartAreKeptAfterARestart()
     {
         var data = Directory.CreateTempSubdirectory("music-restart").FullName;
-        app.RunDeviceProcess(data, "wait 5000", "tap Later", "tap Downloadable music", "wait 1000", "tap main_chart_refine_text", "tap Jazz 1", "back",
+        app.RunDeviceProcess(data, "wait 5000", "tap Later", "tap iTunes charts", "wait 1000", "back", "tap Downloadable music", "wait 1000", "tap main_chart_refine_text", "tap Jazz 1", "back",
             "tap action_search", "submit Road", "tap button_toggle_playlists", "wait 1000", "tap Road Trip", "wait 1000", "tap button_header", "wait 2000");
 
         var restarted = app.RunDeviceProcess(data, "tap My music", "tap Hot music", "tap Downloadable music", "wait 1000").Split("> tap Hot music");
