@@ -1,4 +1,4 @@
-// The analytics, crash and push services behind these calls are not rebuilt: errors and events go to the trace output, push registration does nothing.
+// The analytics, crash and push services behind these calls are not rebuilt: errors and events go to the trace output, starting them and push registration do nothing.
 using System.Diagnostics;
 
 namespace Music
@@ -8,6 +8,10 @@ namespace Music
         private const string InstallIdFileName = "InstallId";
         private static readonly object InstallIdLock = new object();
         private static Guid? installId;
+
+        public static void Start()
+        {
+        }
 
         /// <summary>
         /// An id made on first use and kept in the app's storage, so it stays the same for this install.

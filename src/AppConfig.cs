@@ -47,7 +47,6 @@ public class AppConfig
     /// suggestions off.
     /// </summary>
     public string AutoCompleteProvider { get; set; } = "FunctionAutoCompleteProvider";
-    public string SearchProviders { get; set; } = "SoundCloudProvider;JamendoProvider";
 
     public YouTubePlaylistSyncModeEnum YouTubePlaylistSyncMode { get; set; } = YouTubePlaylistSyncModeEnum.FromUserOnly;
     public bool PrivateYouTubePlaylistSyncTimeCheck { get; set; } = true;

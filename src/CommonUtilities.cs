@@ -44,6 +44,8 @@ namespace Music
             }, TaskScheduler.Default);
         }
 
+        public static void ContinueWithUIThread<T>(this Task<T> task, Action<Task<T>> action) => ContinueWithUIThread((Task)task, t => action(task));
+
         /// <summary>
         /// Lets the task run on unobserved; if it fails, the exception is logged.
         /// </summary>

@@ -12,13 +12,13 @@ public class DownloadData
     /// </summary>
     private static void OnLoaded(DownloadData instance)
     {
-        instance.DownloadingItems ??= new OrdinalIgnoreCaseDictionary<(string downloadReference, double percent, long total)>();
+        instance.DownloadingItems ??= new OrdinalIgnoreCaseDictionary<(string downloadReference, double progress, long total)>();
         instance.DownloadedItems ??= new OrdinalIgnoreCaseDictionary<string>();
         instance.PreloadedItems ??= new OrdinalIgnoreCaseStringSet();
         instance.NotFoundItems ??= new OrdinalIgnoreCaseStringSet();
     }
 
-    public OrdinalIgnoreCaseDictionary<(string downloadReference, double percent, long total)> DownloadingItems { get; set; }
+    public OrdinalIgnoreCaseDictionary<(string downloadReference, double progress, long total)> DownloadingItems { get; set; }
 
     public OrdinalIgnoreCaseDictionary<string> DownloadedItems { get; set; }
 

@@ -429,7 +429,7 @@ public abstract class DownloadManager
                 var songUniqueId = pair.Key;
                 if (downloadData.DownloadingItems.TryGetValue(songUniqueId, out var item))
                 {
-                    if (item.percent != progress)
+                    if (item.progress != progress)
                     {
                         downloadData.DownloadingItems[songUniqueId] =
                             (item.downloadReference, progress, pair.Value.bytesTotal);

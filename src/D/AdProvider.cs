@@ -96,9 +96,9 @@ namespace Music.D
                         // event values small.
                         var ms = CommonUtilities.GetNumberBucket((DateTimeOffset.UtcNow - start).TotalMilliseconds, 3000);
                         Logger.LogEvent_Silence(logEventName,
-                            ("LoadResult", $"{tcs.Task.Result.loadResult} EverLoaded({tcs.Task.Result.everLoaded})"),
+                            ("LoadResult", $"{t.Result.loadResult} EverLoaded({t.Result.everLoaded})"),
                             ("LoadTime (msec)", ms),
-                            ($"LoadTime (msec) {tcs.Task.Result.loadResult}", ms));
+                            ($"LoadTime (msec) {t.Result.loadResult}", ms));
                     });
             }
 

@@ -170,7 +170,7 @@ namespace Music.D
                     downloadValue.total > 0)
                 {
                     Subtitle.Text = string.Format(CultureInfo.InvariantCulture, AppResource.String.text_downloading,
-                        PlatformUtilities.UnicodeWrap(downloadValue.percent, "p0"),
+                        PlatformUtilities.UnicodeWrap(downloadValue.progress, "p0"),
                         PlatformUtilities.UnicodeWrap(downloadValue.total / 1024.0 / 1024.0, "n2"));
                 }
                 else if ((songNotFound = downloadData.NotFoundItems.Contains(currentSong.UniqueId)).Value)

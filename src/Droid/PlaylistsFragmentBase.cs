@@ -1,7 +1,7 @@
 namespace Music.Droid
 {
-    using Android.Support.V7.Widget;
-    using CollectionData;
+    using AndroidX.RecyclerView.Widget;
+    using Music.D;
 
     public abstract class PlaylistsFragmentBase : ItemListFragmentBase<PlaylistItem>
     {

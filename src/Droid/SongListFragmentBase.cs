@@ -1,6 +1,7 @@
 namespace Music.Droid
 {
-    using Android.Support.V7.Widget;
+    using AndroidX.RecyclerView.Widget;
+    using Music.D;
 
     public abstract class SongListFragmentBase<T> : ItemListFragmentBase<T> 
     {

@@ -1,5 +1,7 @@
 using Android.App;
+using Android.OS;
 using AndroidX.AppCompat.App;
+using Plugin.MediaManager;
 using Music.D;
 
 namespace Music.Droid
@@ -10,6 +12,13 @@ namespace Music.Droid
     [Activity(Theme = "@style/Theme.Music.Splash", MainLauncher = true, NoHistory = true)]
     public class SplashActivity : AppCompatActivity
     {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            // Runs in OnCreate, so reporting starts before OnResume opens MainActivity.
+            AppCenterManager.Start();
+        }
         protected override void OnResume()
         {
             base.OnResume();

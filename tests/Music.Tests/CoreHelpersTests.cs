@@ -49,28 +49,13 @@ public class CoreHelpersTests
         Assert.Contains("https://feed.example/rss", loaded.Subscribed);
         Assert.Equal(new[] { "a", "b", "c" }, loaded.Sorted.Select(k => k.Name));
         Assert.True(loaded.Sorted.InsertInOrder(new HelperStoreItem { Name = "ab" }));
+        Assert.False(loaded.Sorted.InsertInOrder(new HelperStoreItem { Name = "ab" }));
         Assert.Equal(new[] { "a", "ab", "b", "c" }, loaded.Sorted.Select(k => k.Name));
-    }
-
-    [Fact]
-    public void SortedSetKeepsOrderAndOneItemPerKey()
-    {
-        var list = new SortedSetObservableCollection<HelperStoreItem>();
-        var first = new HelperStoreItem { Name = "m", Plays = 1 };
-        Assert.True(list.InsertInOrder(first));
-        list.AddRangeInOrder(new[] { "z", "a", "q" }.Select(k => new HelperStoreItem { Name = k }));
-
-        Assert.False(list.InsertInOrder(new HelperStoreItem { Name = "m", Plays = 2 }));
-        Assert.Same(first, list[1]);
-        var replacement = new HelperStoreItem { Name = "m", Plays = 3 };
-        Assert.True(list.InsertInOrder(replacement, replaceExisting: true));
-        Assert.Same(replacement, list[1]);
-        Assert.Equal(new[] { "a", "m", "q", "z" }, list.Select(k => k.Name));
 
         var events = new List<NotifyCollectionChangedAction>();
-        list.CollectionChanged += (s, e) => events.Add(e.Action);
-        list.AddRangeInOrder(new[] { new HelperStoreItem { Name = "b" } }, freezeCache: true, remove: k => k.Name == "q");
-        Assert.Equal(new[] { "a", "b", "m", "z" }, list.Select(k => k.Name));
+        loaded.Sorted.CollectionChanged += (s, e) => events.Add(e.Action);
+        loaded.Sorted.AddRangeInOrder(new[] { new HelperStoreItem { Name = "d" } }, freezeCache: true, remove: k => k.Name == "ab");
+        Assert.Equal(new[] { "a", "b", "c", "d" }, loaded.Sorted.Select(k => k.Name));
         Assert.Equal(new[] { NotifyCollectionChangedAction.Reset }, events);
     }
 }

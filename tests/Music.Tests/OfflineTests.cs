@@ -186,7 +186,7 @@ public class OfflineTests(AppFixture app)
         var item = downloading["probe:1"];
         Phone.Run(() => downloading.Remove("probe:1"));
 
-        Assert.Equal((0.25, 2048L), (item.percent, item.total));
+        Assert.Equal((0.25, 2048L), (item.progress, item.total));
         Assert.Equal(1, notified);
     }
 

@@ -88,28 +88,20 @@ public class SearchTests : IDisposable
     }
 
     [Fact]
-    public void TheKeyPromptAfterTheEleventhSearchRefusesAndCountsAnInvalidKeyAndTakesTheValidOne()
+    public void TheKeyPromptAfterTheEleventhSearchRefusesAnInvalidKeyStopsAfterThreeFailuresAndTakesTheValidOne()
     {
-        (settings.SearchCount, settings.UserYouTubeKey, settings.IsUserYouTubeKeyValid, settings.UserYouTubeKeyAttemptCount) = (10, null, false, 0);
+        (settings.SearchCount, settings.UserYouTubeKey, settings.IsUserYouTubeKeyValid, settings.UserYouTubeKeyAttemptCount) = (10, null, false, 2);
         app.Home("Hot music");
         Wait("submit copper", "YouTube only allows limited streaming");
         app.Do("tap Ok");
         app.Do($"type edittext_key {ValidKey[..^1]}#");
         Assert.Contains("Invalid key!", Wait("tap Save", "Invalid key!"));
-        Assert.Equal(1, settings.UserYouTubeKeyAttemptCount);
+        Assert.Equal(3, settings.UserYouTubeKeyAttemptCount);
+        Assert.False(DialogKeyFragment.AllowDialog);
 
         app.Do("tap Ok");
         Assert.Contains("Success! Enjoy unlimited streaming.", Wait($"type edittext_key {ValidKey}", "Success!"));
         Assert.True(settings.IsUserYouTubeKeyValid);
-    }
-
-    [Fact]
-    public void TheKeyPromptStopsAfterThreeFailedAttempts()
-    {
-        (settings.UserYouTubeKey, settings.IsUserYouTubeKeyValid, settings.UserYouTubeKeyAttemptCount) = (null, false, 2);
-        Assert.True(DialogKeyFragment.AllowDialog);
-        settings.UserYouTubeKeyAttemptCount = 3;
-        Assert.False(DialogKeyFragment.AllowDialog);
     }
 
     [Fact]

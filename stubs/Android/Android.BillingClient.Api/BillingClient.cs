@@ -95,11 +95,8 @@ namespace Android.BillingClient.Api
 
 	public sealed class Purchase : Java.Lang.Object
 	{
-		internal Purchase(string productId) => this.Products = [productId];
-
-		public IList<string> Products { get; }
+		public IList<string> Products { get; } = [];
 		public PurchaseState PurchaseState => PurchaseState.Purchased;
-		public bool IsAcknowledged => true;
 	}
 
 	public enum PurchaseState
@@ -243,7 +240,6 @@ namespace Android.BillingClient.Api
 	/// </summary>
 	public sealed class BillingClient : Java.Lang.Object
 	{
-		static readonly List<string> purchasedForTests = new();
 		readonly Handler main = new(Looper.MainLooper);
 		readonly IPurchasesUpdatedListener? listener;
 
@@ -256,18 +252,6 @@ namespace Android.BillingClient.Api
 
 		public static Builder NewBuilder(Context context) => new();
 
-		/// <summary>
-		/// FOR TESTS ONLY: records that the user owns the product, as if it had been paid elsewhere.
-		/// The app, the device and the store never call it; without it nothing is ever paid.
-		/// </summary>
-		public static void SetPurchasedForTests(string productId)
-		{
-			lock (purchasedForTests)
-			{
-				purchasedForTests.Add(productId);
-			}
-		}
-
 		public void StartConnection(IBillingClientStateListener listener) => this.main.Post(() =>
 		{
 			this.IsReady = true;
@@ -279,13 +263,8 @@ namespace Android.BillingClient.Api
 		public Task<QueryProductDetailsResult> QueryProductDetailsAsync(QueryProductDetailsParams queryParams) => Task.FromResult(
 			new QueryProductDetailsResult(this.Result(), StoreProducts.Where(p => queryParams.Products.Any(q => q.ProductId == p.ProductId)).ToList()));
 
-		public Task<QueryPurchasesResult> QueryPurchasesAsync(QueryPurchasesParams queryParams)
-		{
-			lock (purchasedForTests)
-			{
-				return Task.FromResult(new QueryPurchasesResult(this.Result(), purchasedForTests.Select(id => new Purchase(id)).ToList()));
-			}
-		}
+		public Task<QueryPurchasesResult> QueryPurchasesAsync(QueryPurchasesParams queryParams) => Task.FromResult(
+			new QueryPurchasesResult(this.Result(), new List<Purchase>()));
 
 		public BillingResult LaunchBillingFlow(Activity activity, BillingFlowParams billingFlowParams)
 		{
