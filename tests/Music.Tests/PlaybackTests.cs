@@ -74,15 +74,20 @@ public class PlaybackTests(AppFixture app) : IAsyncLifetime
     [Fact]
     public void AQueueOfThreeSongsPlaysThroughToTheEndInOrder()
     {
-        // Online music streams the backend's media files, which last a few milliseconds.
+        // Online music streams the backend's media files, each as long as the catalog says: a second before its end, the next follows.
         this.Search("ro");
         app.Do("tap Online music");
         app.Do("tap Copper Road");
         this.Add("Blue Hour", "Play last");
         this.Add("Paper Boats", "Play last");
 
-        app.Do("tap nowPlayingPlayPause");
-        Assert.True(Phone.WaitUntil(() => this.data.Status == MediaPlayerStatus.Stopped));
+        foreach (var (song, seconds) in new[] { ("Copper Road", 240), ("Blue Hour", 305), ("Paper Boats", 198) })
+        {
+            Assert.True(Phone.WaitUntil(() => this.data.CurrentTrack.Name == song && this.data.Status == MediaPlayerStatus.Playing));
+            Phone.Run(() => CrossMediaManager.Current.SeekTo(seconds - 1, true));
+        }
+
+        Assert.True(Phone.WaitUntil(() => this.data.Status == MediaPlayerStatus.Stopped, 5000));
         var screen = Plain(this.Home("My music"));
         Assert.Equal("Copper Road", Title(screen));
         Assert.Contains("#list_name TextView \"Recently played\"", screen);
