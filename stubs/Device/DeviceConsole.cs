@@ -18,7 +18,7 @@ using Resources = Android.Content.Res.Resources;
 namespace Music.Device
 {
 	/// <summary>
-	/// The screen as text and the commands of the start: tap, long, drag, type, submit, back, up, menu, notify, wait, screen.
+	/// The screen as text and the commands of the start: tap, long, drag, type, submit, back, up, menu, notify, broadcast, wait, screen.
 	/// Parts that come and go (messages, notifications, external intents, errors) are printed once, when new.
 	/// </summary>
 	public class DeviceConsole
@@ -31,7 +31,7 @@ namespace Music.Device
 		string notificationsSeen = string.Empty;
 		bool menuOpen;
 
-		/// <summary>A part of the screen, bottom to top: the activity, expanded toolbar views, floating windows, overlays, the opened menu.</summary>
+		/// <summary>A part of the screen, bottom to top: the activity, expanded toolbar views, floating windows (shown with the app closed too), overlays, the opened menu.</summary>
 		sealed record Layer(string Heading, View? View, IReadOnlyList<IMenuItem> Items, bool Modal);
 
 		/// <summary>The class of the assembly deriving Application that carries [Application], or null if it has none.</summary>
@@ -70,12 +70,13 @@ namespace Music.Device
 				"drag" => Drag(rest),
 				"type" => TypeText(rest),
 				"submit" => Submit(rest),
-				"back" => Done(Phone.Back),
+				"back" => menu ? null : Done(Phone.Back),
 				"up" => Done(Phone.Up),
 				"menu" => this.OpenMenu(),
 				"notify" => Notify(rest),
+				"broadcast" => rest.Length == 0 ? "broadcast <action>" : Done(() => Phone.SendBroadcast(new Android.Content.Intent(rest))),
 				"wait" => Done(() => Thread.Sleep(int.TryParse(rest, out var ms) ? ms : 1000)),
-				_ => $"unknown command '{verb}': tap, long, drag, type, submit, back, up, menu, notify, wait, screen, quit",
+				_ => $"unknown command '{verb}': tap, long, drag, type, submit, back, up, menu, notify, broadcast, wait, screen, quit",
 			};
 			Phone.Idle(10000, QuietMillis);
 			return (note == null ? string.Empty : note + "\n") + this.Screen();
@@ -86,11 +87,6 @@ namespace Music.Device
 		{
 			var s = new StringBuilder();
 			var layers = Layers(this.menuOpen);
-			if (layers.Count == 0)
-			{
-				s.AppendLine("== no activity: the app is closed ==");
-			}
-
 			foreach (var layer in layers)
 			{
 				s.AppendLine(layer.Heading);
@@ -151,6 +147,8 @@ namespace Music.Device
 			var activity = Phone.CurrentActivity;
 			if (activity == null)
 			{
+				layers.Add(new Layer("== no activity: the app is closed ==", null, Array.Empty<IMenuItem>(), false));
+				layers.AddRange(Android.StandIn.WindowManager.Views.Select(w => new Layer("floating window:", w, Array.Empty<IMenuItem>(), false)));
 				return layers;
 			}
 
@@ -205,7 +203,7 @@ namespace Music.Device
 			var id = IdName(view.Id);
 			var text = Text(view);
 			var group = view as ViewGroup;
-			var printed = row != null || id != null || !string.IsNullOrEmpty(text) || view.Clickable || view.LongClickable || view is RecyclerView or TabLayout;
+			var printed = row != null || id != null || !string.IsNullOrEmpty(text) || view.Clickable || view.LongClickable || view is RecyclerView or TabLayout or AndroidYouTubePlayer.YouTubePlayerView;
 			if (printed)
 			{
 				var line = new StringBuilder(new string(' ', depth * 2)).Append(row);
@@ -330,7 +328,7 @@ namespace Music.Device
 		}
 
 		/// <summary>
-		/// "name [n]": the n-th match (from 1), or row n of a list (tab n of tabs) when the name finds one. A trailing number
+		/// "name [n]": the n-th match (from 1), or row n of a list (tab n of tabs, star n of a rating bar) when the name finds one. A trailing number
 		/// is an index only when the name before it finds something.
 		/// </summary>
 		static (object? Target, string? Error) Pick(string argument, bool menu)
@@ -354,6 +352,11 @@ namespace Music.Device
 				return index <= shown.Count ? (shown[index - 1], null) : (null, $"'{name}' has {shown.Count} rows");
 			}
 
+			if (index > 0 && matches[0] is RatingBar stars)
+			{
+				return index <= stars.NumStars ? ((stars, index), null) : (null, $"'{name}' has {stars.NumStars} stars");
+			}
+
 			return index <= matches.Count ? (matches[Math.Max(index, 1) - 1], null) : (null, $"'{name}' matches {matches.Count} times");
 		}
 
@@ -373,20 +376,24 @@ namespace Music.Device
 			{
 				Press(view, hold);
 			}
+			else if (target is (RatingBar stars, int star))
+			{
+				Press(stars, hold, star);
+			}
 
 			return error;
 		}
 
 		/// <summary>
 		/// A finger on the view: Down then Up (held past the long-press timeout for a long press) at a point of the view where no
-		/// clickable view inside it lies; when the view does not take the Down, its parents get it in turn, as on a phone.
+		/// clickable view inside it lies (on a rating bar's star n, its middle); when the view does not take the Down, its parents get it in turn, as on a phone.
 		/// </summary>
-		static void Press(View view, bool hold)
+		static void Press(View view, bool hold, int star = 0)
 		{
 			var time = Environment.TickCount64;
 			var (target, x, y) = Phone.Invoke(() =>
 			{
-				var (px, py) = Aim(view);
+				var (px, py) = star > 0 ? ((star - 0.5f) * view.Width / ((RatingBar)view).NumStars, view.Height / 2f) : Aim(view);
 				for (var v = view; ;)
 				{
 					if (v.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, px, py, 0)) || v.Parent is not View parent)
@@ -522,7 +529,7 @@ namespace Music.Device
 			return null;
 		}
 
-		/// <summary>"menu": the options menu opens, prepared again as a phone does; the next command closes it.</summary>
+		/// <summary>"menu": the options menu opens, prepared again as a phone does; the next command closes it (back only closes it).</summary>
 		string? OpenMenu()
 		{
 			var activity = Phone.CurrentActivity;

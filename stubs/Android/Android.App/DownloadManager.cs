@@ -52,8 +52,8 @@ namespace Android.App
 		[ModuleInitializer]
 		internal static void Register() => Context.SystemServices[Context.DownloadService] = c => new DownloadManager();
 
-		/// <summary>Device setting: the active network is metered (mobile data).</summary>
-		public static bool ActiveNetworkMetered { get; set; }
+		/// <summary>Device setting: the active network is metered (mobile data); env ANDROID_NETWORK_METERED=1 at start.</summary>
+		public static bool ActiveNetworkMetered { get; set; } = System.Environment.GetEnvironmentVariable("ANDROID_NETWORK_METERED") == "1";
 
 		public long Enqueue(Request request)
 		{

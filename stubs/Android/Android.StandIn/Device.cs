@@ -72,7 +72,7 @@ namespace Android.StandIn
 			}
 		}
 
-		/// <summary>Whether permission requests are granted (the default) or denied.</summary>
+		/// <summary>Whether permission requests, and drawing over other apps when the app opens its settings screen, are granted (the default) or denied.</summary>
 		public static bool GrantPermissions { get; set; } = true;
 
 		public static bool Locked { get; set; }
@@ -374,6 +374,10 @@ namespace Android.StandIn
 				if (intent.Action == Intent.ActionView && intent.Data?.Scheme is "http" or "https")
 				{
 					Browse(intent.Data.ToString());
+				}
+				if (intent.Action == Android.Provider.Settings.ActionManageOverlayPermission)
+				{
+					Android.Provider.Settings.DrawOverlaysAllowed |= GrantPermissions;
 				}
 				if (resultTarget is var (caller, requestCode))
 				{

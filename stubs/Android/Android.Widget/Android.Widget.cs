@@ -194,13 +194,21 @@ namespace Android.Widget
 		}
 	}
 
+	/// <summary>Stars side by side, 48dp each; a touch lifted at x rates x / width of the stars, rounded to a step (numStars, stepSize).</summary>
 	public class RatingBar : View
 	{
 		float rating;
+		readonly float stepSize;
 
 		public RatingBar(Context context) : this(context, null) { }
 		public RatingBar(Context context, IAttributeSet? attrs) : this(context, attrs, 0) { }
-		public RatingBar(Context context, IAttributeSet? attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+		public RatingBar(Context context, IAttributeSet? attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+		{
+			this.NumStars = int.TryParse(attrs?.GetAttributeValue(null, "numStars"), out var stars) ? stars : 5;
+			this.stepSize = float.TryParse(attrs?.GetAttributeValue(null, "stepSize"), System.Globalization.CultureInfo.InvariantCulture, out var step) ? step : 0.5f;
+		}
+
+		public int NumStars { get; }
 
 		public event EventHandler<RatingBarChangeEventArgs>? RatingBarChange;
 
@@ -215,6 +223,23 @@ namespace Android.Widget
 					this.RatingBarChange?.Invoke(this, new RatingBarChangeEventArgs(this, value, false));
 				}
 			}
+		}
+
+		internal override int WrapSize(bool vertical, int available) => this.Dp(48) * (vertical ? 1 : this.NumStars);
+
+		public override bool OnTouchEvent(MotionEvent e)
+		{
+			if (this.Enabled && e.ActionMasked == MotionEventActions.Up && this.Width > 0)
+			{
+				var steps = this.NumStars / this.stepSize;
+				var value = Math.Clamp(MathF.Floor(e.GetX() / this.Width * steps + 0.5f), 0, steps) * this.stepSize;
+				if (value != this.rating)
+				{
+					this.rating = value;
+					this.RatingBarChange?.Invoke(this, new RatingBarChangeEventArgs(this, value, true));
+				}
+			}
+			return this.Enabled;
 		}
 
 		public class RatingBarChangeEventArgs : EventArgs
