@@ -28,11 +28,11 @@ namespace Music
         public override string FeedUrl => CloudPlaylist.BlobName;
 
         /// <summary>
-        /// The playlist's tracks as YouTube songs (also its SongsView) and as Online music songs,
-        /// shown on separate pages.
+        /// The playlist's tracks as YouTube songs (its SongsView) and as Online music songs, shown
+        /// on separate pages.
         /// </summary>
         [XmlIgnore]
-        public SortedSetObservableCollection<PlaylistSongItem> YouTubeSongsView { get; } = new SortedSetObservableCollection<PlaylistSongItem>();
+        public SortedSetObservableCollection<PlaylistSongItem> YouTubeSongsView => SongsView;
 
         [XmlIgnore]
         public SortedSetObservableCollection<PlaylistSongItem> OnlineMusicSongsView { get; } = new SortedSetObservableCollection<PlaylistSongItem>();
@@ -167,7 +167,6 @@ namespace Music
                 var youTubeSongs = (result.YouTubeSongs ?? []).Select(k => PlaylistSongItem.Create(DiscoveredSongItem.Create(k, SongCreatedBy.CloudPlaylist), this)).ToArray();
                 var onlineMusicSongs = (result.SoundCloudSongs ?? []).Select(k => PlaylistSongItem.Create(DiscoveredSongItem.Create(k, SongCreatedBy.CloudPlaylist), this)).ToArray();
                 SongsView.AddRangeInOrder(youTubeSongs, freezeCache: true, remove: _ => true);
-                YouTubeSongsView.AddRangeInOrder(youTubeSongs, freezeCache: true, remove: _ => true);
                 OnlineMusicSongsView.AddRangeInOrder(onlineMusicSongs, freezeCache: true, remove: _ => true);
             }
 
