@@ -263,15 +263,16 @@ namespace Music
                     // Ends any earlier attempt still waiting, so only the newest browser round
                     // trip can deliver a code.
                     authCodeTask?.TrySetResult(string.Empty);
-                    authCodeTask = new TaskCompletionSource<string>();
+                    var currentAuthCodeTask = new TaskCompletionSource<string>();
+                    authCodeTask = currentAuthCodeTask;
 
                     // The state for this attempt is generated inside GetAuthCodeGetUrl, so it must
                     // run after the new wait is in place and before the redirect can arrive.
                     PlatformUtilities.LaunchUrl(GetAuthCodeGetUrl(), false);
 
-                    CommonUtilities.ContinueWithUIThread(authCodeTask.Task, t => { authCodeTask = null; });
+                    CommonUtilities.ContinueWithUIThread(currentAuthCodeTask.Task, t => { if (authCodeTask == currentAuthCodeTask) authCodeTask = null; });
 
-                    string authCode = await authCodeTask.Task;
+                    string authCode = await currentAuthCodeTask.Task;
 
                     if (!string.IsNullOrEmpty(authCode))
                     {
