@@ -135,7 +135,7 @@ namespace Music.D
             var editTextLayout = view.FindViewById<TextInputLayout>(Resource.Id.edittext_key);
             // Validates as the user types. At the right length the field is disabled so the same
             // key is not resent on every edit. If the remote check passes, the dialog closes
-            // itself.
+            // itself; if not, the field is enabled again so the key can be corrected.
             editTextLayout.EditText.AfterTextChanged += async (s, e) =>
             {
                 string text = editTextLayout.EditText.Text;
@@ -147,6 +147,11 @@ namespace Music.D
                     if (await SaveKeyIfValidLengthThenEnsureKeyValid(text))
                     {
                         dialogHelper.DismissAction();
+                    }
+                    else
+                    {
+                        editTextLayout.Enabled = true;
+                        editTextLayout.Error = DialogKeyFragment.InvalidKey;
                     }
                 }
                 else
