@@ -65,10 +65,11 @@ public abstract class ProjectableActivity : AppCompatActivity
         SetNowPlayingViewState();
 
         // OnPause can run while this await is pending; activityRunning is checked again afterwards
-        // so OnEnterRunning is skipped if the screen has already left the foreground.
+        // so OnEnterRunning is skipped if the screen has already left the foreground, and
+        // runningRegistered so a second resume in the meantime does not enter it twice.
         await ContentRefresher.Instance.LoadAllData();
 
-        if (activityRunning)
+        if (activityRunning && !runningRegistered)
         {
             runningRegistered = true;
             OnEnterRunning();
