@@ -69,8 +69,13 @@ namespace Music.D
             UpdateTitle();
             Loading = true;
             // Old results are cleared before awaiting so stale items don't show while searching.
+            var version = ++reloadVersion;
             Items.Clear();
             var result = await PerformSearch(Query);
+            if (version != reloadVersion)
+            {
+                return;
+            }
             (Items as SortedSetObservableCollection<T>).AddRangeInOrder(result);
             Loading = false;
         }
@@ -92,6 +97,8 @@ namespace Music.D
         public override IList<T> Items { get; } = new SortedSetObservableCollection<T>();
 
         private TextView textViewTitle;
+
+        private int reloadVersion;
 
         protected enum ToggleType
         {
