@@ -304,6 +304,7 @@ public abstract class DownloadManager
 
         var downloadDataModified = false;
         var result = ResultCode.Error;
+        var addedToEnqueuing = false;
         try
         {
             if (GetDownloadState(songItem) != DownloadState.Streaming)
@@ -313,6 +314,7 @@ public abstract class DownloadManager
             }
 
             enquingSongUniqueIds.Add(songItem.UniqueId);
+            addedToEnqueuing = true;
 
             // The preloaded mark is set before awaiting, so a Reconcile that runs in the meantime
             // sees the id as enqueuing and keeps the mark.
@@ -368,7 +370,11 @@ public abstract class DownloadManager
 
             // The id must leave the enqueuing set before the notification, so listeners read the
             // final state.
-            enquingSongUniqueIds.Remove(songItem.UniqueId);
+            if (addedToEnqueuing)
+            {
+                enquingSongUniqueIds.Remove(songItem.UniqueId);
+            }
+
             NotifyDownloadStateChanged(songItem.UniqueId);
 
             if (downloadDataModified)
