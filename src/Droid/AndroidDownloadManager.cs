@@ -162,6 +162,8 @@ namespace Music.Droid
                 } while (c.MoveToNext());
             }
 
+            c?.Close();
+
             return result;
         }
 
