@@ -100,10 +100,9 @@ namespace Music.Droid
 
         public void StartNotification(IMediaFile mediaFile)
         {
-            UpdateNotifications(mediaFile, CrossMediaManager.Current.Status);
-            // The flag is set after the first update, so that update returns early; the
-            // notification first appears on the next status or favorite change.
+            // The flag is set before the first update so that update shows the notification.
             this.notificationInForeground = true;
+            UpdateNotifications(mediaFile, CrossMediaManager.Current.Status);
         }
 
         public void StopNotifications()
@@ -185,6 +184,7 @@ namespace Music.Droid
                 }
                 else
                 {
+                    ToggleWakeAndWifi(false);
                     NotificationManager notificationManager = App.Instance.GetService<NotificationManager>(Context.NotificationService);
                     notificationManager.Notify(NotificationId, notification);
                 }
