@@ -73,7 +73,7 @@ namespace Music.Droid
             searchView.QueryTextSubmit += (s, e) =>
             {
                 e.Handled = true;
-                OnQueryTextSubmit(e.NewText);
+                OnQueryTextSubmit(e.Query);
             };
             searchView.SuggestionSelect += (s, e) =>
             {
@@ -260,11 +260,12 @@ namespace Music.Droid
             // The row is read before EndSession, because EndSession closes and removes the adapter
             // cursor.
             ICursor cursor = (ICursor)searchView.SuggestionsAdapter.GetItem(position);
-            EndSession();
             {
                 string songUniqueIdColumnValue;
 
                 songUniqueIdColumnValue = cursor.GetString(cursor.GetColumnIndex(SongUniqueIdColumnName));
+                string text = cursor.GetString(cursor.GetColumnIndex(TitleColumnName));
+                EndSession();
 
                 // Rows without a song id are text suggestions, and a song id that cannot be found
                 // falls back to a text search on the title.
@@ -278,7 +279,6 @@ namespace Music.Droid
                     }
                 }
                 {
-                    string text = cursor.GetString(cursor.GetColumnIndex(TitleColumnName));
                     SubmitSearch_Notify(new Query(text, true));
                 }
             }
