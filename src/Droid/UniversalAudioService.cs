@@ -203,7 +203,7 @@ namespace Music.Droid
                     // In the Unstarted state no later state change reports playing, so the session
                     // is updated here by hand.
                     if (currentYouTubePlayerState == PlayerConstants.PlayerState.Unstarted.Ordinal())
-                        SessionManager.UpdatePlaybackState((int)Android.Support.V4.Media.Session.PlaybackStateCompat.StatePlaying, Position.Seconds);
+                        SessionManager.UpdatePlaybackState((int)Android.Support.V4.Media.Session.PlaybackStateCompat.StatePlaying, (int)Position.TotalSeconds);
                 }
             }
             else
@@ -227,7 +227,7 @@ namespace Music.Droid
             {
                 youTubePlayerViewManager?.YouTubePlayer.Pause();
                 if (currentYouTubePlayerState == PlayerConstants.PlayerState.Unstarted.Ordinal())
-                    SessionManager.UpdatePlaybackState((int)Android.Support.V4.Media.Session.PlaybackStateCompat.StatePaused, Position.Seconds);
+                    SessionManager.UpdatePlaybackState((int)Android.Support.V4.Media.Session.PlaybackStateCompat.StatePaused, (int)Position.TotalSeconds);
             }
             else
             {
@@ -273,15 +273,13 @@ namespace Music.Droid
         {
             base.OnDestroy();
 
-            // Only the backend of the current item is released here.
-            if (IsYouTube)
+            // Both backends are released here, since either may have been used in the session.
             {
                 youTubePlayerViewManager?.YouTubePlayer.RemoveListener(this);
                 youTubePlayerViewManager?.Release();
                 youTubePlayerViewManager = null;
-                YouTubeProjector.Hide();
+                backingYouTubeProjector?.Hide();
             }
-            else
             {
                 mediaPlayer?.RemoveListener(this);
                 mediaPlayer?.Release();
@@ -327,7 +325,7 @@ namespace Music.Droid
             else
             {
                 var playbackState = GetCompatValueByMediaPlayerState(playWhenReady, state);
-                SessionManager.UpdatePlaybackState(playbackState, Position.Seconds);
+                SessionManager.UpdatePlaybackState(playbackState, (int)Position.TotalSeconds);
             }
         }
 
@@ -391,7 +389,7 @@ namespace Music.Droid
             else if (stateOrdinal != PlayerConstants.PlayerState.VideoCued.Ordinal())
             {
                 var playbackState = GetCompatValueByYouTubePlayerState(state);
-                SessionManager.UpdatePlaybackState(playbackState, Position.Seconds);
+                SessionManager.UpdatePlaybackState(playbackState, (int)Position.TotalSeconds);
             }
         }
 
