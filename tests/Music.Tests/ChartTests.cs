@@ -118,6 +118,11 @@ public class ChartTests(AppFixture app) : IDisposable
         Assert.Contains(AppResource.String.message_generic_error, screen);
         Assert.Equal("radio-songs", ChartData.Store.Instance.ActiveBillboardChart.ChartId);
         SwitchChart("main_chart_refine_text", "Top Charts", "The Hot 100");
+
+        // Each iTunes chart has an id of its own, so a sub-chart is chosen as itself, not as another genre's chart.
+        Until("tap iTunes charts", "\"Morning Static\"");
+        Assert.Contains("#main_chart_refine_text TextView \"Brazilian • Axé\"", SwitchChart("main_chart_refine_text", "Brazilian", "Brazilian • Axé"));
+        SwitchChart("main_chart_refine_text", "All");
     }
 
     [Fact]
