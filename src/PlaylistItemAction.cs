@@ -222,7 +222,7 @@ namespace Music
                         cloudPlaylistsItemsToDelete.Add(item);
                     }
                 }
-                else if (item.Type != PlaylistType.AutoPodcast)
+                else if (item.Type != PlaylistType.AutoPodcast && AllowDelete(item))
                 {
                     customPlaylistsItemsToDelete.Add(item);
                 }

@@ -50,7 +50,15 @@ public class LibraryTests(AppFixture app)
         Assert.DoesNotContain("Late list", screen);
         Assert.Matches("#snackbar_text TextView \"\\d+ removed\"\n  Button \"Undo\"", screen);
         Assert.Contains("#list_name TextView \"Late list\"", this.Do("tap Undo"));
-        this.DeletePlaylist("Late list");
+
+        // Chosen together with Favorites, which may not be deleted, only the other playlist goes.
+        Phone.Run(() => _ = CollectionData.Store.Instance.FavoritesPlaylistItem);
+        this.Do("long Favorites");
+        this.Do("tap Late list");
+        screen = this.Do("tap delete_menu");
+        Assert.DoesNotContain("Late list", screen);
+        Assert.Contains("#list_name TextView \"Favorites\"", screen);
+        Assert.True(Phone.WaitUntil(() => !Phone.Overlays.OfType<Google.Android.Material.Snackbar.Snackbar>().Any()));
         this.DeleteFromLibrary("Blue Hour");
     }
 
