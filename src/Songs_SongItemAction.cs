@@ -27,8 +27,9 @@ namespace Music
                     return ItemActionHelper.ShouldShowInfoMenu(item);
 
                 case SongItemActionType.AddToLibrary:
-                // Both are shown under the download rule, so add-to-library appears only when the
-                // song is downloadable.
+                    // Every item in this list is already in the library.
+                    return false;
+
                 case SongItemActionType.Download:
                     return ItemActionHelper.ShouldShowDownload(item);
 
