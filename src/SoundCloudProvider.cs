@@ -268,10 +268,10 @@ namespace Music
                 if (result.Code == ResultCode.Success)
                 {
                     // A track offers several transcodings; each one must be fetched to get its
-                    // real media URL.
-                    SoundCloudReturnDetailJson detail = CommonUtilities.ReadToObject<SoundCloudReturnDetailJson>(result.Result, trackId);
+                    // real media URL. A reply that does not parse has none, which ends as Error.
+                    SoundCloudReturnDetailJson? detail = CommonUtilities.ReadToObject<SoundCloudReturnDetailJson>(result.Result, trackId);
 
-                    foreach (var transcoding in detail.media.transcodings)
+                    foreach (var transcoding in detail?.media?.transcodings ?? [])
                     {
                         result = await HttpHelper.HttpGet(new HttpHelper.HttpRequest(transcoding.url + "?client_id=" + Uri.EscapeDataString(clientId)), nameof(SoundCloudProvider), uriToLog: RequestUriToLog).ConfigureAwait(false);
 
