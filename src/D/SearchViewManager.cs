@@ -119,7 +119,7 @@ namespace Music.D
             searchView.QueryTextSubmit += (s, e) =>
             {
                 e.Handled = true;
-                OnQueryTextSubmit(e.NewText);
+                OnQueryTextSubmit(e.Query);
             };
 
             searchView.SuggestionSelect += (s, e) =>
@@ -323,13 +323,14 @@ namespace Music.D
 
         private async void OnSuggestionClick(int position)
         {
-            // The row cursor is read after EndSession closes the adapter cursor; the row data is
-            // taken first so the reads below still have it.
+            // The row is read before EndSession, because EndSession closes the adapter cursor.
             var cursor = (ICursor)searchView.SuggestionsAdapter!.GetItem(position)!;
+
+            var uniqueId = cursor.GetString(cursor.GetColumnIndex(SongUniqueIdColumnName));
+            var value = cursor.GetString(cursor.GetColumnIndex(TitleColumnName));
 
             EndSession();
 
-            var uniqueId = cursor.GetString(cursor.GetColumnIndex(SongUniqueIdColumnName));
             // Song rows carry a unique id; if the song can no longer be found, the click falls
             // back to searching its title.
             if (!string.IsNullOrEmpty(uniqueId))
@@ -341,8 +342,6 @@ namespace Music.D
                     return;
                 }
             }
-
-            var value = cursor.GetString(cursor.GetColumnIndex(TitleColumnName));
 
             SubmitSearch_Notify(value, false);
         }

@@ -115,9 +115,9 @@ namespace AndroidX.AppCompat.Widget
 
 		public class QueryTextSubmitEventArgs : EventArgs
 		{
-			public QueryTextSubmitEventArgs(bool handled, string newText) => (this.Handled, this.NewText) = (handled, newText);
+			public QueryTextSubmitEventArgs(bool handled, string query) => (this.Handled, this.Query) = (handled, query);
 			public bool Handled { get; set; }
-			public string NewText { get; }
+			public string Query { get; }
 		}
 
 		public class SuggestionClickEventArgs : EventArgs
