@@ -23,17 +23,17 @@ namespace Music
             // ones, add nothing.
             var durationArray = value.Split(':', '.').Reverse().ToArray();
 
-            if (int.TryParse(durationArray.ElementAtOrDefault(0), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var duration1))
-                attachmentDuration = attachmentDuration.Add(TimeSpan.FromSeconds(duration1));
+            if (int.TryParse(durationArray.ElementAtOrDefault(0), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var seconds))
+                attachmentDuration = attachmentDuration.Add(TimeSpan.FromSeconds(seconds));
 
-            if (int.TryParse(durationArray.ElementAtOrDefault(1), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var duration2))
-                attachmentDuration = attachmentDuration.Add(TimeSpan.FromMinutes(duration2));
+            if (int.TryParse(durationArray.ElementAtOrDefault(1), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var minutes))
+                attachmentDuration = attachmentDuration.Add(TimeSpan.FromMinutes(minutes));
 
-            if (int.TryParse(durationArray.ElementAtOrDefault(2), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var duration3))
-                attachmentDuration = attachmentDuration.Add(TimeSpan.FromHours(duration3));
+            if (int.TryParse(durationArray.ElementAtOrDefault(2), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var hours))
+                attachmentDuration = attachmentDuration.Add(TimeSpan.FromHours(hours));
 
-            if (int.TryParse(durationArray.ElementAtOrDefault(3), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var duration4))
-                attachmentDuration = attachmentDuration.Add(TimeSpan.FromDays(duration4));
+            if (int.TryParse(durationArray.ElementAtOrDefault(3), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var days))
+                attachmentDuration = attachmentDuration.Add(TimeSpan.FromDays(days));
 
             return attachmentDuration;
         }
@@ -63,46 +63,46 @@ namespace Music
                 var lastIndex = value.LastIndexOf(' ');
                 if (lastIndex >= 0)
                 {
-                    var l = value.Substring(lastIndex + 1);
-                    var h = value.Remove(lastIndex);
-                    switch (l)
+                    var zone = value.Substring(lastIndex + 1);
+                    var dateWithoutZone = value.Remove(lastIndex);
+                    switch (zone)
                     {
                         case "UT":
                         case "GMT":
                         case "Z":
-                            value = $"{h} GMT";
+                            value = $"{dateWithoutZone} GMT";
                             break;
                         case "EDT":
-                            value = $"{h} -0400";
+                            value = $"{dateWithoutZone} -0400";
                             break;
                         case "EST":
                         case "CDT":
-                            value = $"{h} -0500";
+                            value = $"{dateWithoutZone} -0500";
                             break;
                         case "CST":
                         case "MDT":
-                            value = $"{h} -0600";
+                            value = $"{dateWithoutZone} -0600";
                             break;
                         case "MST":
                         case "PDT":
-                            value = $"{h} -0700";
+                            value = $"{dateWithoutZone} -0700";
                             break;
                         case "PST":
-                            value = $"{h} -0800";
+                            value = $"{dateWithoutZone} -0800";
                             break;
                         // Single-letter military zones: A is -0100, N is +0100, M is -1200 and Y
                         // is +1200.
                         case "A":
-                            value = $"{h} -0100";
+                            value = $"{dateWithoutZone} -0100";
                             break;
                         case "M":
-                            value = $"{h} -1200";
+                            value = $"{dateWithoutZone} -1200";
                             break;
                         case "N":
-                            value = $"{h} +0100";
+                            value = $"{dateWithoutZone} +0100";
                             break;
                         case "Y":
-                            value = $"{h} +1200";
+                            value = $"{dateWithoutZone} +1200";
                             break;
                     }
                 }

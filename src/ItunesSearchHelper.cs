@@ -31,12 +31,12 @@ public static class ItunesSearchHelper
             if (chart?.feed?.entry != null)
             {
                 resultCode = ResultCode.Success;
-                foreach (var z in chart.feed.entry)
+                foreach (var entry in chart.feed.entry)
                 {
                     // Entries without a name label are skipped.
-                    if (!string.IsNullOrWhiteSpace(z?.imname?.label))
+                    if (!string.IsNullOrWhiteSpace(entry?.imname?.label))
                     {
-                        items.Add(ItunesSongChartSongItem.Create(z));
+                        items.Add(ItunesSongChartSongItem.Create(entry));
                     }
                 }
             }
@@ -62,11 +62,11 @@ public static class ItunesSearchHelper
             if (chart?.feed?.entry != null)
             {
                 resultCode = ResultCode.Success;
-                foreach (var z in chart.feed.entry)
+                foreach (var entry in chart.feed.entry)
                 {
-                    if (!string.IsNullOrWhiteSpace(z?.imname?.label))
+                    if (!string.IsNullOrWhiteSpace(entry?.imname?.label))
                     {
-                        items.Add(ItunesPodcastChartPodcastItem.Create(z));
+                        items.Add(ItunesPodcastChartPodcastItem.Create(entry));
                     }
                 }
             }

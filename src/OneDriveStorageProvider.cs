@@ -55,22 +55,22 @@ public class OneDriveStorageProvider : OnlineStorageProvider
                 var headers = new Dictionary<string, string> { { "Authorization", "bearer " + accessToken } };
                 // The content endpoint answers with a redirect, and the final response URI is what
                 // gets played; 404 is passed as an expected status.
-                var result2 = await HttpHelper.HttpGetToResponseUri(new HttpHelper.HttpRequest(endpoint, "GET", headers), nameof(OneDriveStorageProvider), [HttpStatusCode.NotFound], RetrieveDownloadEndpoint).ConfigureAwait(false);
+                var responseUriResult = await HttpHelper.HttpGetToResponseUri(new HttpHelper.HttpRequest(endpoint, "GET", headers), nameof(OneDriveStorageProvider), [HttpStatusCode.NotFound], RetrieveDownloadEndpoint).ConfigureAwait(false);
 
-                if (result2.Code != ResultCode.Success)
+                if (responseUriResult.Code != ResultCode.Success)
                 {
-                    resultCode = result2.Code;
+                    resultCode = responseUriResult.Code;
                 }
                 else
                 {
-                    var url2 = result2.Result;
+                    var responseUri = responseUriResult.Result;
 
                     // A success without a URI keeps the Error code, so callers never receive
                     // success with an empty link.
-                    if (!string.IsNullOrEmpty(url2))
+                    if (!string.IsNullOrEmpty(responseUri))
                     {
                         resultCode = ResultCode.Success;
-                        url = url2;
+                        url = responseUri;
                     }
                 }
             }
@@ -121,13 +121,13 @@ public class OneDriveStorageProvider : OnlineStorageProvider
 
                 if (httpResult.Code == ResultCode.Success)
                 {
-                    var result2 = CommonUtilities.ReadToObject<OneDriveQueryResult>(httpResult.Result);
+                    var changes = CommonUtilities.ReadToObject<OneDriveQueryResult>(httpResult.Result);
 
-                    Logger.ShowDebugToast($"ShouldFetch_OneDrive ChangeCount({result2?.value?.Count})");
+                    Logger.ShowDebugToast($"ShouldFetch_OneDrive ChangeCount({changes?.value?.Count})");
 
                     // Any change counts, including deletions and non-audio files, so a fetch may
                     // run and find nothing new.
-                    return result2?.value?.Count > 0;
+                    return changes?.value?.Count > 0;
                 }
                 else return false;
             }
@@ -148,8 +148,8 @@ public class OneDriveStorageProvider : OnlineStorageProvider
             {
                 /// If we don't call this, we can't register for OneDrive changes, since the folder and service
                 /// doesn't exist. By calling this method, later we can call 'ShouldFetch' method and the API is present
-                var request2 = new HttpHelper.HttpRequest(CreationEndpoint, "GET", new Dictionary<string, string> { { "Authorization", "bearer " + accessToken } });
-                await HttpHelper.HttpGet(request2, nameof(OneDriveStorageProvider), [HttpStatusCode.NotFound]).ConfigureAwait(false);
+                var creationRequest = new HttpHelper.HttpRequest(CreationEndpoint, "GET", new Dictionary<string, string> { { "Authorization", "bearer " + accessToken } });
+                await HttpHelper.HttpGet(creationRequest, nameof(OneDriveStorageProvider), [HttpStatusCode.NotFound]).ConfigureAwait(false);
             }
 
             return null;

@@ -65,8 +65,8 @@ namespace Music
 				{
 					// Round-tripping through Uri yields AbsoluteUri with characters escaped; a
 					// string Uri cannot parse becomes an Error result.
-					var uri2 = new Uri(uriResult.Result);
-					uriResult = new OperationResult<string>(ResultCode.Success, uri2.AbsoluteUri);
+					var escapedUri = new Uri(uriResult.Result);
+					uriResult = new OperationResult<string>(ResultCode.Success, escapedUri.AbsoluteUri);
 				}
 				catch (Exception exception)
 				{

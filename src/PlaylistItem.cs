@@ -223,17 +223,17 @@ namespace Music
 			// ignore playlist Name for PlaylistType.Cloud
 			if (playlistType == PlaylistType.Cloud)
 			{
-				if (CloudPlaylistData.Store.Instance.FeedItems.TryGetValue(playlistId, out var playlistItem1))
-					return (playlistItem1, true);
-				if (YouTubePlaylistData.Store.Instance.FeedItems.TryGetValue(playlistId, out var playlistItem2))
-					return (playlistItem2, true);
-				if (SoundCloudPlaylistData.Store.Instance.FeedItems.TryGetValue(playlistId, out var playlistItem3))
-					return (playlistItem3, true);
+				if (CloudPlaylistData.Store.Instance.FeedItems.TryGetValue(playlistId, out var cloudPlaylistItem))
+					return (cloudPlaylistItem, true);
+				if (YouTubePlaylistData.Store.Instance.FeedItems.TryGetValue(playlistId, out var youTubePlaylistItem))
+					return (youTubePlaylistItem, true);
+				if (SoundCloudPlaylistData.Store.Instance.FeedItems.TryGetValue(playlistId, out var soundCloudPlaylistItem))
+					return (soundCloudPlaylistItem, true);
 
-				ISubscribableItem playlistItem5 = null;
+				ISubscribableItem addedItem = null;
 				if (playlistItemType == "c")
 				{
-					playlistItem5 = new CollectionCloudPlaylistItem
+					addedItem = new CollectionCloudPlaylistItem
 					{
 						Name = playlistName,
 						Type = playlistType,
@@ -242,7 +242,7 @@ namespace Music
 				}
 				else if (playlistItemType == "y")
 				{
-					playlistItem5 = new CollectionYouTubePlaylistItem
+					addedItem = new CollectionYouTubePlaylistItem
 					{
 						Name = playlistName,
 						Type = playlistType,
@@ -251,7 +251,7 @@ namespace Music
 				}
 				else if (playlistItemType == "s")
 				{
-					playlistItem5 = new CollectionSoundCloudPlaylistItem
+					addedItem = new CollectionSoundCloudPlaylistItem
 					{
 						Name = playlistName,
 						Type = playlistType,
@@ -259,10 +259,10 @@ namespace Music
 					}.AddToCollection_NoSaveNoSync(null);
 				}
 
-				if (playlistItem5 == null)
+				if (addedItem == null)
 					return (new PlaylistItem(), false);
 
-				return ((PlaylistItem)playlistItem5, true);
+				return ((PlaylistItem)addedItem, true);
 			}
 			else if (playlistType == PlaylistType.AutoPodcast)
 			{
@@ -271,14 +271,14 @@ namespace Music
 				return (PodcastData.Store.Instance.RecentlyPlayedPlaylistItem, true);
 			}
 
-			var playlistItem4 = CollectionData.Store.Instance.GetPlaylistItem(playlistName, playlistType);
-			PlaylistItem x = playlistItem4;
-			if (playlistItem4 == null)
+			var existingItem = CollectionData.Store.Instance.GetPlaylistItem(playlistName, playlistType);
+			PlaylistItem result = existingItem;
+			if (existingItem == null)
 			{
-				x = new PlaylistItem();
-				x.Type = playlistType;
+				result = new PlaylistItem();
+				result.Type = playlistType;
 			}
-			return (x, playlistItem4 != null);
+			return (result, existingItem != null);
 		}
 
 		/// <summary>

@@ -148,8 +148,8 @@ namespace Music
                     break;
 
                 case PlaylistItemActionType.Refresh:
-                    var subscribableItem0 = item as ISubscribableItem;
-                    if (subscribableItem0 != null)
+                    var refreshableItem = item as ISubscribableItem;
+                    if (refreshableItem != null)
                     {
                         UIManager.ShowRetailToast(AppResource.String.toast_working, true);
 
@@ -158,15 +158,15 @@ namespace Music
                         // Clearing the last-sync time for an owned playlist makes the forced
                         // reload fetch it again. Keys that are not present are left absent rather
                         // than added.
-                        if (store.PrivateMyYouTubePlaylistIdsToLastSyncTimeUtcTicks.ContainsKey(subscribableItem0.FeedUrl))
+                        if (store.PrivateMyYouTubePlaylistIdsToLastSyncTimeUtcTicks.ContainsKey(refreshableItem.FeedUrl))
                         {
-                            store.PrivateMyYouTubePlaylistIdsToLastSyncTimeUtcTicks[subscribableItem0.FeedUrl] = 0;
+                            store.PrivateMyYouTubePlaylistIdsToLastSyncTimeUtcTicks[refreshableItem.FeedUrl] = 0;
                         }
 
                         var reloadOption = ReloadOption.ForceReloadFromSource | ReloadOption.PopulateSongs;
                         // Only this branch returns the reload task. The other fire-and-forget
                         // actions return an already completed task.
-                        return subscribableItem0.ReloadFeed(reloadOption);
+                        return refreshableItem.ReloadFeed(reloadOption);
                     }
                     break;
 

@@ -11,9 +11,9 @@ namespace Music
     {
         public override bool GetItemActionVisible(IMediaFile item, int actionType)
         {
-            SongItemActionType actionType2 = (SongItemActionType)actionType;
+            SongItemActionType type = (SongItemActionType)actionType;
             // AddToQueue and Remove stay hidden here whatever the base class says.
-            if (actionType2 == SongItemActionType.AddToQueue || actionType2 == SongItemActionType.Remove)
+            if (type == SongItemActionType.AddToQueue || type == SongItemActionType.Remove)
                 return false;
 
             return base.GetItemActionVisible(item, actionType);
@@ -21,9 +21,9 @@ namespace Music
 
         public override bool GetItemsActionVisible(ICollection<IMediaFile> items, int actionType)
         {
-            SongItemActionType actionType2 = (SongItemActionType)actionType;
+            SongItemActionType type = (SongItemActionType)actionType;
             // The selection case follows the same rule as the single-item case.
-            if (actionType2 == SongItemActionType.AddToQueue || actionType2 == SongItemActionType.Remove)
+            if (type == SongItemActionType.AddToQueue || type == SongItemActionType.Remove)
                 return false;
 
             return base.GetItemsActionVisible(items, actionType);

@@ -182,31 +182,31 @@ namespace Music
 				// entry.
 				if (customPlaylistSongsData.TryGetValue(song.SongUniqueId, out var songData))
 					songToAdd = songData;
-				else if (syncDataSongs.TryGetValue(song.SongUniqueId, out var songData2))
-					songToAdd = songData2;
+				else if (syncDataSongs.TryGetValue(song.SongUniqueId, out var collectionSong))
+					songToAdd = collectionSong;
 
 				if (songToAdd is not null)
 				{
 					// Playlists that only exist remotely are created locally by name.
 					var playlist = CollectionData.GetOrCreatePlaylistIfNotExists(collectionData.Playlists, song.PlaylistName, PlaylistType.Custom, "");
-					if (dictionary.TryGetValue(playlist, out var songsToAdd2) == false)
+					if (dictionary.TryGetValue(playlist, out var playlistSongs) == false)
 					{
-						songsToAdd2 = [];
-						dictionary[playlist] = songsToAdd2;
+						playlistSongs = [];
+						dictionary[playlist] = playlistSongs;
 					}
 
 					// Songs already in the playlist are skipped, so running the sync twice adds no
 					// duplicates.
 					if (playlist.ContainsAny(songToAdd.UniqueId) == false)
-						songsToAdd2.Add(songToAdd);
+						playlistSongs.Add(songToAdd);
 				}
 			}
 
-			foreach (var x in dictionary)
+			foreach (var pair in dictionary)
 			{
 				// Songs are passed in reverse order; AddSongs then gets one batch per playlist.
-				var songs = Enumerable.Reverse(x.Value);
-				x.Key.AddSongs(songs, removeFirst: false);
+				var songs = Enumerable.Reverse(pair.Value);
+				pair.Key.AddSongs(songs, removeFirst: false);
 			}
 		}
 
@@ -228,11 +228,11 @@ namespace Music
 			}
 
 			var collectionData = CollectionData.Store.Instance;
-			foreach (var x in dictionary)
+			foreach (var pair in dictionary)
 			{
 				// Deletions for a custom playlist that does not exist locally are ignored.
-				if (collectionData.GetPlaylistItem(x.Key, PlaylistType.Custom) is var playlist && playlist is not null)
-					playlist.RemoveAll(x.Value);
+				if (collectionData.GetPlaylistItem(pair.Key, PlaylistType.Custom) is var playlist && playlist is not null)
+					playlist.RemoveAll(pair.Value);
 			}
 		}
 

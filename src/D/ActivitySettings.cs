@@ -122,10 +122,10 @@ namespace Music.D
                 // With self-host on, a tap opens the log. If ShowLog returns true, only the label
                 // is refreshed and the tap is not counted. Otherwise, or with self-host off, the
                 // tap counts toward the toggle.
-                var b = AppSettingsData.SelfhostEnabled;
-                if (b)
-                    b = await Logger.ShowLog();
-                if (b)
+                var logShown = AppSettingsData.SelfhostEnabled;
+                if (logShown)
+                    logShown = await Logger.ShowLog();
+                if (logShown)
                     SetVersionText();
                 else
                 {
@@ -198,8 +198,8 @@ namespace Music.D
             var packageInfo = PackageManager!.GetPackageInfo(PackageName!, 0)!;
             // VersionCode is read as Unix seconds. A code of 86400 shows one day past the epoch,
             // in local time with the "g" short date/time pattern.
-            DateTimeOffset v = DateTimeOffset.FromUnixTimeSeconds(packageInfo.VersionCode);
-            versionTextView.Text = packageInfo.VersionName + " (" + v.LocalDateTime.ToStringNoThrow("g") + ")";
+            DateTimeOffset buildTime = DateTimeOffset.FromUnixTimeSeconds(packageInfo.VersionCode);
+            versionTextView.Text = packageInfo.VersionName + " (" + buildTime.LocalDateTime.ToStringNoThrow("g") + ")";
             // The self-host mode is appended only while self-host is enabled.
             if (AppSettingsData.SelfhostEnabled)
                 versionTextView.Text += " " + AppSettingsData.Store.Instance.SelfhostMode;

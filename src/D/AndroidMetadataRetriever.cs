@@ -117,12 +117,12 @@ namespace Music.D
 
 			try
 			{
-				byte[]? b = retriever.GetEmbeddedPicture();
-				if (b != null)
+				byte[]? embeddedPicture = retriever.GetEmbeddedPicture();
+				if (embeddedPicture != null)
 				{
 					string digitLowerLetterHyphen = CommonUtilities.GetDigitLowerLetterHyphen(songItem.UniqueId);
 					string fileName = System.IO.Path.Combine(App.Instance.AppContext.FilesDir!.Path, digitLowerLetterHyphen + ".png");
-					using (Bitmap? bitmap = await BitmapFactory.DecodeByteArrayAsync(b, 0, b.Length).ConfigureAwait(false))
+					using (Bitmap? bitmap = await BitmapFactory.DecodeByteArrayAsync(embeddedPicture, 0, embeddedPicture.Length).ConfigureAwait(false))
 					{
 						if (bitmap != null)
 						{

@@ -13,8 +13,8 @@ namespace Music.D
       {
          // Pads by the system bar insets only, so content stays clear of the status and navigation
          // bars.
-         Insets b = insets.GetInsets(WindowInsetsCompat.Type.SystemBars());
-         v.SetPadding(b.Left, b.Top, b.Right, b.Bottom);
+         Insets systemBars = insets.GetInsets(WindowInsetsCompat.Type.SystemBars());
+         v.SetPadding(systemBars.Left, systemBars.Top, systemBars.Right, systemBars.Bottom);
          // Returning the insets unconsumed lets child views still receive them.
          return insets;
       }
