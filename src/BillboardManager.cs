@@ -24,7 +24,7 @@ namespace Music
                 // HttpHelper stays the one that closes it.
                 using (var gzipStream = new GZipStream(stream, CompressionMode.Decompress, leaveOpen: true))
                 {
-                    return Task.FromResult((System.Collections.Generic.List<BackdropImageItem>)(CommonUtilities.Deserialize_Throwable<System.Collections.Generic.List<BackdropImageItem>>(gzipStream)));
+                    return Task.FromResult(CommonUtilities.Deserialize_Throwable<System.Collections.Generic.List<BackdropImageItem>>(gzipStream));
                 }
             });
         }
@@ -42,7 +42,7 @@ namespace Music
                 {
                     // The blob holds a whole chart object, and only its song list is handed back
                     // to the caller.
-                    return Task.FromResult((System.Collections.Generic.List<BillboardSongItem>)(CommonUtilities.Deserialize_Throwable<BillboardChartItem>(gzipStream).BillboardSongs));
+                    return Task.FromResult(CommonUtilities.Deserialize_Throwable<BillboardChartItem>(gzipStream).BillboardSongs);
                 }
             });
         }

@@ -111,9 +111,7 @@ namespace Music
                     return NowPlayingData.Store.Instance.OnTrackClicked(songItem);
                 case SongItemActionType.InfoButton:
                 case SongItemActionType.Info:
-                    // The double cast turns the item into a SongItem for ShowInfo. It throws if
-                    // NowPlayingSongItem does not convert to SongItem.
-                    return ItemActionHelper.ShowInfo((SongItem)(NowPlayingSongItem)item);
+                    return ItemActionHelper.ShowInfo(songItem);
                 case SongItemActionType.AddToLibrary:
                     return ItemActionHelper.AddToCollection_Save(new[] { songItem });
                 case SongItemActionType.Download:

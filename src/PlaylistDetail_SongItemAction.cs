@@ -128,7 +128,7 @@ namespace Music
                     break;
                 case SongItemActionType.InfoButton:
                 case SongItemActionType.Info:
-                    return ItemActionHelper.ShowInfo((SongItem)item);
+                    return ItemActionHelper.ShowInfo(item);
                 case SongItemActionType.AddToLibrary:
                     return ItemActionHelper.AddToCollection_Save(new[] { item });
                 case SongItemActionType.Download:

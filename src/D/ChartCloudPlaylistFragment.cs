@@ -19,7 +19,7 @@ namespace Music.D
     /// Chosen once per instance from the cover-art setting; it also decides grid versus list
     /// layout.
     /// </summary>
-    public override ItemActionBase<PlaylistItem> ItemAction { get; } = AppSettingsData.AllowSpotifyCoverArt ? new PlaylistGridItemAction() as ItemActionBase<PlaylistItem> : new PlaylistItemAction();
+    public override ItemActionBase<PlaylistItem> ItemAction { get; } = AppSettingsData.AllowSpotifyCoverArt ? new PlaylistGridItemAction() : new PlaylistItemAction();
 
     public override System.Func<ViewGroup, View> GetHeaderViewFunc
     {

@@ -446,7 +446,7 @@ namespace Music.D
                     // Text rows store a drawable id and song rows 0, so the state icon shows only
                     // on text rows.
                     var value = cursor!.GetInt(cursor!.GetColumnIndex(StateIconColumnName));
-                    ((ImageView)view).Visibility = value == 0 ? ViewStates.Gone : ViewStates.Visible;
+                    view.Visibility = value == 0 ? ViewStates.Gone : ViewStates.Visible;
                 }
 
                 if (view.Id == Resource.Id.image_avatar)

@@ -18,11 +18,7 @@ namespace Plugin.MediaManager.Abstractions.Implementations
 
         private IMediaQueue Queue => mediaManager.MediaQueue;
 
-        /// <summary>
-        /// Play goes through a cast to IPlaybackManager, so the media manager must also implement
-        /// that interface or the call throws InvalidCastException.
-        /// </summary>
-        public Task Play(bool fromUser = false) => ((IPlaybackManager)mediaManager).Play(fromUser);
+        public Task Play(bool fromUser = false) => mediaManager.Play(fromUser);
 
         public Task Pause(bool stopForeground = false, string caller = null) => mediaManager.Pause(stopForeground, caller);
 
