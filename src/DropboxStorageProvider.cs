@@ -86,9 +86,8 @@ public class DropboxStorageProvider : OnlineStorageProvider
             // A 404 is passed as an expected status, so deleting a file that is already gone is
             // not treated like other failures.
             result = await HttpHelper.HttpPost(httpRequest, nameof(DropboxStorageProvider), body, contentType, [HttpStatusCode.NotFound]).ConfigureAwait(false);
-            var httpResult = result;
-            await AuthManager.InvalidateIfUnauthorized_401_WithConnectivity_NonUI_Save(httpResult.Code, nameof(Delete));
-            var hasDeleted = httpResult.Code == ResultCode.Success;
+            await AuthManager.InvalidateIfUnauthorized_401_WithConnectivity_NonUI_Save(result.Code, nameof(Delete));
+            var hasDeleted = result.Code == ResultCode.Success;
 
             Logger.ShowDebugMessageBox($"Dropbox({driveItemId}) deleted: {hasDeleted}");
         }
@@ -114,12 +113,11 @@ public class DropboxStorageProvider : OnlineStorageProvider
                 var contentType = "application/json";
                 var httpRequest = new HttpHelper.HttpRequest(ChangesEndpoint, "POST", new Dictionary<string, string> { { "Authorization", "Bearer " + accessToken } });
                 result = await HttpHelper.HttpPost(httpRequest, nameof(DropboxStorageProvider), body, contentType).ConfigureAwait(false);
-                var httpResult = result;
-                await AuthManager.InvalidateIfUnauthorized_401_WithConnectivity_NonUI_Save(httpResult.Code, nameof(ShouldFetch));
+                await AuthManager.InvalidateIfUnauthorized_401_WithConnectivity_NonUI_Save(result.Code, nameof(ShouldFetch));
 
-                if (httpResult.Code == ResultCode.Success)
+                if (result.Code == ResultCode.Success)
                 {
-                    var changesResult = CommonUtilities.ReadToObject<DropboxChangesResult>(httpResult.Result);
+                    var changesResult = CommonUtilities.ReadToObject<DropboxChangesResult>(result.Result);
 
                     Logger.ShowDebugToast($"ShouldFetch_Dropbox ChangeCount({changesResult?.entries?.Count})");
 

@@ -90,9 +90,8 @@ public class OneDriveStorageProvider : OnlineStorageProvider
             // Issued through HttpGet, but the request method set on it is DELETE; the last
             // argument is only a label.
             result = await HttpHelper.HttpGet(httpRequest, nameof(OneDriveStorageProvider), [HttpStatusCode.NotFound], "https://graph.microsoft.com/v1.0/me/drive/items/{0} DELETE").ConfigureAwait(false);
-            var httpResult = result;
-            await AuthManager.InvalidateIfUnauthorized_401_WithConnectivity_NonUI_Save(httpResult.Code, nameof(Delete));
-            var hasDeleted = httpResult.Code == ResultCode.Success;
+            await AuthManager.InvalidateIfUnauthorized_401_WithConnectivity_NonUI_Save(result.Code, nameof(Delete));
+            var hasDeleted = result.Code == ResultCode.Success;
 
             Logger.ShowDebugMessageBox($"OneDrive({driveItemId}) deleted: {hasDeleted}");
         }
@@ -115,13 +114,12 @@ public class OneDriveStorageProvider : OnlineStorageProvider
             {
                 var request = new HttpHelper.HttpRequest(deltaLink, "GET", new Dictionary<string, string> { { "Authorization", "bearer " + accessToken } });
                 result = await HttpHelper.HttpGet(request, nameof(OneDriveStorageProvider)).ConfigureAwait(false);
-                var httpResult = result;
 
-                await AuthManager.InvalidateIfUnauthorized_401_WithConnectivity_NonUI_Save(httpResult.Code, nameof(ShouldFetch));
+                await AuthManager.InvalidateIfUnauthorized_401_WithConnectivity_NonUI_Save(result.Code, nameof(ShouldFetch));
 
-                if (httpResult.Code == ResultCode.Success)
+                if (result.Code == ResultCode.Success)
                 {
-                    var changes = CommonUtilities.ReadToObject<OneDriveQueryResult>(httpResult.Result);
+                    var changes = CommonUtilities.ReadToObject<OneDriveQueryResult>(result.Result);
 
                     Logger.ShowDebugToast($"ShouldFetch_OneDrive ChangeCount({changes?.value?.Count})");
 

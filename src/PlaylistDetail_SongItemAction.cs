@@ -173,17 +173,13 @@ namespace Music
                 case SongItemActionType.AddToLibrary:
                     // Podcast episodes are left out, so the collection only receives non-podcast
                     // items. The single-item path does not filter.
-                    PlaylistSongItem[] playlistSongItems1 = items.Where(k => !k.IsPodcast).ToArray();
-                    return ItemActionHelper.AddToCollection_Save(playlistSongItems1);
+                    return ItemActionHelper.AddToCollection_Save(items.Where(k => !k.IsPodcast).ToArray());
                 case SongItemActionType.Download:
-                    PlaylistSongItem[] playlistSongItems2 = items.ToArray();
-                    return ItemActionHelper.DownloadIfDownloadable(playlistSongItems2, true);
+                    return ItemActionHelper.DownloadIfDownloadable(items.ToArray(), true);
                 case SongItemActionType.PlayNext:
-                    PlaylistSongItem[] playlistSongItems3 = items.ToArray();
-                    return ItemActionHelper.AddToPlayNext(playlistSongItems3);
+                    return ItemActionHelper.AddToPlayNext(items.ToArray());
                 case SongItemActionType.AddToQueue:
-                    PlaylistSongItem[] playlistSongItems4 = items.ToArray();
-                    return ItemActionHelper.NowPlaying_AddAndPlayIfNew_Save(playlistSongItems4);
+                    return ItemActionHelper.NowPlaying_AddAndPlayIfNew_Save(items.ToArray());
                 case SongItemActionType.AddToButton:
                 case SongItemActionType.AddTo:
                     // Podcast episodes are also left out of the add-to-playlist dialog for a
@@ -192,16 +188,14 @@ namespace Music
                         items.Where(k => !k.IsPodcast).ToArray(), this);
                     break;
                 case SongItemActionType.Share:
-                    PlaylistSongItem[] playlistSongItems5 = items.ToArray();
-                    ShareHelper.Share(playlistSongItems5);
+                    ShareHelper.Share(items.ToArray());
                     break;
                 case SongItemActionType.Remove:
                     if (PlaylistItemNullable != null)
                         ItemActionHelper.RemoveFromPlaylist_Save(PlaylistItemNullable, items.ToArray(), false);
                     break;
                 case SongItemActionType.DeleteDownload:
-                    PlaylistSongItem[] playlistSongItems6 = items.ToArray();
-                    return ItemActionHelper.DeleteDownload(playlistSongItems6);
+                    return ItemActionHelper.DeleteDownload(items.ToArray());
                 case SongItemActionType.DeleteFromLibrary:
                     if (PlaylistItemNullable != null)
                         ItemActionHelper.RemoveFromPlaylist_Save(PlaylistItemNullable, items.ToArray(), true);

@@ -158,12 +158,11 @@ namespace Music
 		{
 			foreach (var x in AuthManager.GetUserIds(includeAnonymousSync))
 			{
-				var id = x.userId;
 				var userId = x.userId;
 
 				// Blob names are built from the id normalised to lowercase letters, digits and
 				// hyphens, plus ".gz".
-				var idLower = CommonUtilities.GetDigitLowerLetterHyphen(id);
+				var idLower = CommonUtilities.GetDigitLowerLetterHyphen(userId);
 				var blobName = idLower + ".gz";
 
 				yield return (blobName, userId);
