@@ -20,7 +20,7 @@ namespace Music.D
 			{
 				// Android 13 (API 33) split storage access into per-media permissions, so older
 				// versions ask for external storage read and newer ones for audio only.
-				if ((int)Build.VERSION.SdkInt < 33)
+				if (Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu)
 				{
 					return Android.Manifest.Permission.ReadExternalStorage;
 				}

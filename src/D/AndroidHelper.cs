@@ -515,7 +515,7 @@ namespace Music.D
         /// level, and any failure there is logged and yields null instead of throwing.
         /// </summary>
         protected override Bitmap Transform(IBitmapPool? unused, Bitmap bitmap, int p2, int p3) {
-            if ((int)Build.VERSION.SdkInt >= 31) {
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S) {
                 return bitmap;
             }
 

@@ -97,7 +97,7 @@ namespace Music.D
             public static async Task<bool> TryDismissKeyguard()
             {
                 // RequestDismissKeyguard needs API 26; older devices always get false.
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     var keyguardManager = App.Instance.GetService<KeyguardManager>(Context.KeyguardService);
                     if (keyguardManager.IsKeyguardLocked)

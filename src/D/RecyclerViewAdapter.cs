@@ -478,7 +478,7 @@ namespace Music.D
                                                         // On API 23 and lower a popup menu anchored on More
                                                         // is shown; newer versions open the context menu at
                                                         // the touch point.
-                                                        if ((int)Android.OS.Build.VERSION.SdkInt <= 23)
+                                                        if (Android.OS.Build.VERSION.SdkInt <= Android.OS.BuildVersionCodes.M)
                                                         {
                                                             ActivityBase.ExecuteIfCurrentAndRunning("LongPress_RecyclerView", ItemView_LongClick);
                                                         }

@@ -165,7 +165,7 @@ public class PlaylistItemViewAdapter : RecyclerViewAdapter<PlaylistItem>
         public PlaylistItemViewHolder(View view, RecyclerViewAdapter<PlaylistItem> adapter) : base(view, adapter)
         {
             // The play button is wired as click action 2.
-            SetupListener(this.PlayButton, 2);
+            SetupListener(this.PlayButton, Enums.DeviceActionName.Play);
         }
 
         public ImageView Image => (ImageView)GetUIElement(Resource.Id.list_image);
@@ -330,7 +330,7 @@ public class PodcastItemViewAdapter<T>(ItemListFragmentBase<T> fragment,
     {
         public PodcastItemViewHolder(View view, RecyclerViewAdapter<T> adapter) : base(view, adapter)
         {
-            SetupListener(this.PlayButton, 2);
+            SetupListener(this.PlayButton, Enums.DeviceActionName.Play);
         }
 
         public ImageView Image => (ImageView)GetUIElement(Resource.Id.list_image);

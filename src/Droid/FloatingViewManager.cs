@@ -50,7 +50,7 @@ namespace Music.D
         /// consulted from 23 on.
         /// </summary>
         public static bool HasPermission
-            => (int) Build.VERSION.SdkInt < 23 || Settings.CanDrawOverlays(App.Instance.AppContext);
+            => Build.VERSION.SdkInt < BuildVersionCodes.M || Settings.CanDrawOverlays(App.Instance.AppContext);
 
         // Memoize because GetService() is expensive
         private IWindowManager WindowManager
