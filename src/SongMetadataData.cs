@@ -40,7 +40,7 @@ namespace Music
                 return;
             }
 
-            bool workerAlive = false;
+            bool requestQueued = false;
 
             ShouldRequest_UI(songItem, forceEvenNotExpired, out bool shouldRequest, out var metadata);
 
@@ -53,7 +53,7 @@ namespace Music
                     try
                     {
                         requestQueue.Push((songItem, metadata));
-                        workerAlive = true;
+                        requestQueued = true;
                     }
                     finally
                     {
@@ -69,7 +69,7 @@ namespace Music
             }
 
             // Only one worker runs at a time; the worker checks the queue again before it stops.
-            if (workerAlive && workerTask.IsCompleted)
+            if (requestQueued && workerTask.IsCompleted)
             {
                 Logger.ShowDebugToast("Metadata task started");
                 workerTask = MetadataRetrieverWorker();

@@ -233,7 +233,7 @@ namespace Music
                 if (songDetails.Playlist != null)
                 {
                     // An etag match means the playlist is unchanged. The items are not reloaded,
-                    // but the sync time is still recorded so the interval check at 186 starts
+                    // but the sync time is still recorded so the interval check above starts
                     // counting again.
                     if (!string.IsNullOrEmpty(currentEtag) && !string.IsNullOrEmpty(songDetails.Playlist.etag) && currentEtag.EqualsIgnoreCase(songDetails.Playlist.etag))
                     {
@@ -296,12 +296,12 @@ namespace Music
         {
             // True when there is no access token, which sends pages through the backend proxy;
             // with a token every page goes straight to the API.
-            var isPlaylistPrivate = string.IsNullOrEmpty(accessTokenOrEmpty);
+            var useProxy = string.IsNullOrEmpty(accessTokenOrEmpty);
             var pageToken = string.Empty;
             do
             {
                 OperationResult<string> detailResult;
-                if (isPlaylistPrivate)
+                if (useProxy)
                 {
                     detailResult = await AzureHelper.HttpGetAzureFunction("youtubeplaylistitems", nameof(YouTubeProvider), playlistId, pageToken).ConfigureAwait(false);
                 }
@@ -313,10 +313,10 @@ namespace Music
                 // failed with something other than 404 or no connectivity. Once it has been used,
                 // the flag is cleared so every later page also goes direct, since the page tokens
                 // then come from the direct calls.
-                if (isPlaylistPrivate && string.IsNullOrEmpty(pageToken) && detailResult.Code != ResultCode.Success && detailResult.Code != ResultCode.NotFound_404 && detailResult.Code != ResultCode.NoConnectivity)
+                if (useProxy && string.IsNullOrEmpty(pageToken) && detailResult.Code != ResultCode.Success && detailResult.Code != ResultCode.NotFound_404 && detailResult.Code != ResultCode.NoConnectivity)
                 {
                     detailResult = await PlaylistItemsHttpGet(playlistId, pageToken, accessTokenOrEmpty).ConfigureAwait(false);
-                    isPlaylistPrivate = false;
+                    useProxy = false;
                 }
 
                 // Reset before parsing so that any failed or unparsable page ends the loop instead
