@@ -81,11 +81,16 @@ public class PlaybackTests(AppFixture app) : IAsyncLifetime
         this.Add("Blue Hour", "Play last");
         this.Add("Paper Boats", "Play last");
 
+        // A finished song still shows Playing while the next one's stream is asked for: the length tells which one plays.
+        var duration = TimeSpan.Zero;
+        EventHandler<PlayingEventArgs> playing = (s, e) => duration = e.Duration;
+        CrossMediaManager.Current.PlayingChanged += playing;
         foreach (var (song, seconds) in new[] { ("Copper Road", 240), ("Blue Hour", 305), ("Paper Boats", 198) })
         {
-            Assert.True(Phone.WaitUntil(() => this.data.CurrentTrack.Name == song && this.data.Status == MediaPlayerStatus.Playing));
+            Assert.True(Phone.WaitUntil(() => this.data.CurrentTrack.Name == song && this.data.Status == MediaPlayerStatus.Playing && duration == TimeSpan.FromSeconds(seconds)));
             Phone.Run(() => CrossMediaManager.Current.SeekTo(seconds - 1, true));
         }
+        CrossMediaManager.Current.PlayingChanged -= playing;
 
         Assert.True(Phone.WaitUntil(() => this.data.Status == MediaPlayerStatus.Stopped, 5000));
         var screen = Plain(this.Home("My music"));
