@@ -526,6 +526,12 @@ namespace Music
 					playlistItem.IsRecentlyPlayed = false;
 					AllPlaylistsView.Remove(playlistItem);
 
+					// As when registering another one: it goes back, re-sorted, unless it is a
+					// subscribable item that is not subscribed.
+					var iSubscribable = playlistItem.GetISubscribableItemTypeOrNull();
+					if (iSubscribable == null || iSubscribable.Subscribed)
+						AllPlaylistsView.InsertInOrder(playlistItem, false);
+
 					var undoTransaction = new UndoManager.UndoTransaction(1,
 						undo: () =>
 						{

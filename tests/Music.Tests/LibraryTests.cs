@@ -86,17 +86,21 @@ public class LibraryTests(AppFixture app)
     public void NewPlaylistIsRefusedForANameHeldByAPlayedPlaylist()
     {
         var store = CollectionData.Store.Instance;
-        var (held, again) = Phone.Invoke(() =>
+        var (held, again, listed) = Phone.Invoke(() =>
         {
             var held = store.AddPlaylist_NotSave("Played list", PlaylistType.Custom);
             held.IsRecentlyPlayed = true;
-            return (held, store.AddPlaylist_NotSave("Played list", PlaylistType.Custom));
+            var again = store.AddPlaylist_NotSave("Played list", PlaylistType.Custom);
+            // Taken off recently played, it stays among all playlists.
+            store.UnregisterRecentlyPlayedPlaylist_Save_Undo(held);
+            return (held, again, store.AllPlaylistsView.Contains(held));
         });
         var kept = Phone.Invoke(() => store.Playlists.Where(k => k.Name == "Played list").ToList());
         Phone.Run(() => store.Playlists.Remove(held));
 
         Assert.Null(again);
         Assert.Same(held, Assert.Single(kept));
+        Assert.True(listed);
     }
 
     [Fact]
